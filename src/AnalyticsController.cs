@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using TwoWorldsProject;
 using UnityEngine.Analytics;
 
 public static class AnalyticsController

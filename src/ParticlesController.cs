@@ -1,4 +1,5 @@
 using UnityEngine;
+using TwoWorldsProject;
 
 public class ParticlesController : MonoBehaviour
 {

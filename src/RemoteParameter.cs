@@ -1,4 +1,5 @@
 using UnityEngine;
+using TwoWorldsProject;
 
 /// <summary>
 /// Holds one value; type tells which field is meaningful, and the others keep defaults.
