@@ -11,7 +11,7 @@ namespace TwoWorldsProject {
 			Entities.ForEach((ref BlockerComponent blocker) => {
 				// Once the blocker outlives blockTime the game state is released and the whole
 				// blocker group is destroyed after the loop.
-				if (Time.time - blocker.startTime > blocker.blockTime) {
+				if (UnityEngine.Time.time - blocker.startTime > blocker.blockTime) {
 					GameData.FinishBlocker();
 					PostUpdateCommands.DestroyEntity(ServerDataProcessor.blockerGroup);
 				}

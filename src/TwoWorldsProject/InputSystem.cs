@@ -95,13 +95,13 @@ namespace TwoWorldsProject
 				// Clicks over UI elements are ignored so pressing buttons doesn't fire.
 				if (Input.GetMouseButton(0) && !EventSystem.current.IsPointerOverGameObject())
 				{
-					if (Time.time - GameData.myLastFireTime > GameData.myFireCoolDawn)
+					if (UnityEngine.Time.time - GameData.myLastFireTime > GameData.myFireCoolDawn)
 					{
 						if(NetworkController.network != null)
 						{
 							// The fire time is recorded only when a message is actually sent, so
 							// the cooldown starts from a real shot.
-							GameData.myLastFireTime = Time.time;
+							GameData.myLastFireTime = UnityEngine.Time.time;
 							NetworkController.network.SendFire(currentCursor, GameData.currentInputAngle);
 						}		
 					}
