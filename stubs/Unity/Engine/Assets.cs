@@ -196,13 +196,13 @@ namespace UnityEngine
 
 	public enum ParticleSystemStopAction { None, Disable, Destroy, Callback }
 
-	// Plays for main.duration in scaled time (a looping system until Stop). When it stops playing on an active object,
+	// Plays for main.duration in scaled time (main.loop, off by default here: until Stop). When it stops playing on an active object,
 	// main.stopAction is applied next frame: Callback sends OnParticleSystemStopped to the object's scripts.
 	public class ParticleSystem : Component
 	{
 		static readonly List<ParticleSystem> running = new List<ParticleSystem>();
 		float duration = 5;
-		bool loop = true;
+		bool loop;
 		[NonSerialized] float elapsed;
 		[NonSerialized] bool playing, stopping;
 		ParticleSystemStopAction stopAction;
