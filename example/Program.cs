@@ -37,6 +37,7 @@ static class Program
 		var lines = new BlockingCollection<string>();
 		new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Add(l); lines.CompleteAdding(); }) { IsBackground = true }.Start();
 		EngineHost.Start(0);
+		EngineHost.Step();   // the scene's Start methods run before the first input
 		while (!EngineHost.Quit)
 		{
 			if (lines.TryTake(out string line))
@@ -129,7 +130,10 @@ static class Program
 	static void Show()
 	{
 		foreach (Text t in Object.FindObjectsOfType<Text>().Where(t => t.gameObject.activeInHierarchy))
-			Console.WriteLine("  " + t.gameObject.name + ": " + t.text.Replace("\n", " | "));
+		{
+			float alpha = Mathf.Min(t.color.a, t.canvasRenderer.GetAlpha());
+			Console.WriteLine("  " + t.gameObject.name + (alpha < 1 ? " (alpha " + Mathf.Max(alpha, 0).ToString("0.00") + ")" : "") + ": " + t.text.Replace("\n", " | "));
+		}
 		foreach (InputField f in Object.FindObjectsOfType<InputField>().Where(f => f.gameObject.activeInHierarchy))
 			Console.WriteLine("  " + f.gameObject.name + " [input]: " + f.text);
 		foreach (TMPro.TextMeshProUGUI t in Object.FindObjectsOfType<TMPro.TextMeshProUGUI>().Where(t => t.gameObject.activeInHierarchy))
@@ -141,6 +145,9 @@ static class Program
 		Console.WriteLine("  audio: listener volume " + AudioListener.volume.ToString("0.00") + ", time scale " + Time.timeScale.ToString("0.0") + ", playing [" + playing + "]");
 		string effects = string.Join(", ", Object.FindObjectsOfType<ParticlesController>().Where(p => p.gameObject.activeInHierarchy).Select(p => p.gameObject.name));
 		if (effects.Length > 0) Console.WriteLine("  effects: " + effects);
+		NetworkController n = NetworkController.network;
+		Console.WriteLine("  screen " + Screen.width + "x" + Screen.height + (Screen.fullScreen ? " fullscreen" : " windowed") + (n == null ? "" : "; network " + n.Host + " tcp " + n.socketPort + " http " + n.httpPort
+			+ (n.useBlueBox ? " (BlueBox)" : "") + ", zone " + n.zoneName + ", ip page " + n.getTPCommand + ", state " + n.loadState + (n.IsConnected() ? ", connected, lag " + n.clientServerLag + " ms" : "")));
 		if (GameData.myId < 0 || SceneManager.GetActiveScene().buildIndex != 1) return;
 		GameData.playerLives.TryGetValue(GameData.myId, out int life);
 		Console.WriteLine("  my unit " + GameData.myId + ": position (" + GameData.myPosition.x.ToString("0.0") + ", " + GameData.myPosition.z.ToString("0.0") + "), life " + life

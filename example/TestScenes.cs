@@ -20,11 +20,13 @@ public static class TestScenes
 	public static bool Build(string sceneName)
 	{
 		string[] name = sceneName.Split(':');
+		TestMode mode = TestMode.Particles;
+		if (name.Length > 1 && !Enum.TryParse(name[1], true, out mode)) return false;
 		Action build = name[0] switch
 		{
 			"TestConnection" => Connection,
 			"NetworkControllerNext" => ConnectionNext,
-			"TestEffectsScene" => () => Effects(name.Length > 1 ? Enum.Parse<TestMode>(name[1], true) : TestMode.Particles),
+			"TestEffectsScene" => () => Effects(mode),
 			"TestModelTester" => ModelTester,
 			"TestSetup" => () => Setup(false),
 			"UnitAnimatorSystem" => () => Setup(true),
@@ -111,7 +113,7 @@ public static class TestScenes
 		Make.Data(arm, new DissolveComponent { dissolveSpeed = 1f });
 		Make.Data(arm, new MaterialIndexComponent());
 		Make.Add<TestModelTester>(Make.Go("TestModelTester"), t => { t.modelPrefab = root; t.monsterMaterial = material; t.monsterDessolveMaterial = dissolve; });
-		Watch(() => "attack " + string.Join(" ", Q(typeof(MonsterAtackAnimatorComponent), typeof(Rotation)).Select(e => (Em.GetComponentData<MonsterAtackAnimatorComponent>(e).isActive ? "on" : "off") + " yaw " + F(Yaw(Em.GetComponentData<Rotation>(e).Value), 0.2f))),
+		Watch(() => "attack " + string.Join(" ", Q(typeof(MonsterAtackAnimatorComponent), typeof(Rotation)).Select(e => (Em.GetComponentData<MonsterAtackAnimatorComponent>(e).isActive ? "on" : "off") + " yaw " + F(Yaw(Em.GetComponentData<Rotation>(e).Value), 0.4f))),
 			() => "dissolve " + string.Join(" ", Q(typeof(DissolveComponent), typeof(RenderMesh)).Select(e => (Em.GetComponentData<DissolveComponent>(e).isActive ? "on" : "off") + " material " + Em.GetSharedComponentData<RenderMesh>(e).material.name + " level " + F(Em.GetSharedComponentData<RenderMesh>(e).material.GetFloat("_DissLevel"), 0.1f))),
 			() => "speed " + string.Join(" ", Q(typeof(CurrentSpeedComponent), typeof(Rotation)).Select(e => { var s = Em.GetComponentData<CurrentSpeedComponent>(e); var q = Em.GetComponentData<Rotation>(e).Value.value; return "x " + F(s.xDirection, 1) + " z " + F(s.zDirection, 1) + " lean x " + F(2 * q.x, 0.05f) + " z " + F(2 * q.z, 0.05f); })));
 	}
@@ -174,7 +176,7 @@ public static class TestScenes
 	}
 
 	static float Yaw(quaternion q) => 2 * math.atan2(q.value.y, q.value.w);
-	static string F(float v, float step) => (MathF.Round(v / step) * step).ToString("0.##", CultureInfo.InvariantCulture);
+	static string F(float v, float step) => (MathF.Round(v / step) * step + 0f).ToString("0.##", CultureInfo.InvariantCulture);
 	static string At(float3 p, float step = 0.01f) => "(" + F(p.x, step) + ", " + F(p.y, step) + ", " + F(p.z, step) + ")";
 
 	static void Watch(params Func<string>[] probes) => Make.Add<TestWatch>(Make.Go("Watch"), w => w.probes = probes);
