@@ -141,7 +141,7 @@ static class Program
 		foreach (Image i in Object.FindObjectsOfType<Image>().Where(i => i.gameObject.activeInHierarchy && (i.fillAmount < 1 || i.GetComponent<FadeScreenController>() != null
 			|| i.sprite != null && (i.sprite.name.EndsWith("_on") || i.sprite.name.EndsWith("_off")))))
 			Console.WriteLine("  " + i.gameObject.name + " [image]: alpha " + i.color.a.ToString("0.00") + (i.sprite != null && i.sprite.name.Length > 0 ? ", sprite " + i.sprite.name : "") + (i.fillAmount < 1 ? ", fill " + i.fillAmount.ToString("0.00") : ""));
-		string playing = string.Join(", ", Object.FindObjectsOfType<AudioSource>().Where(s => s.isPlaying).Select(s => s.gameObject.name));
+		string playing = string.Join(", ", Object.FindObjectsOfType<AudioSource>().Where(s => s.isPlaying).Select(s => s.gameObject.name + (s.volume < 1 ? " " + s.volume.ToString("0.00") : "")));
 		Console.WriteLine("  audio: listener volume " + AudioListener.volume.ToString("0.00") + ", time scale " + Time.timeScale.ToString("0.0") + ", playing [" + playing + "]");
 		string effects = string.Join(", ", Object.FindObjectsOfType<ParticlesController>().Where(p => p.gameObject.activeInHierarchy).Select(p => p.gameObject.name));
 		if (effects.Length > 0) Console.WriteLine("  effects: " + effects);
@@ -151,11 +151,14 @@ static class Program
 		if (GameData.myId < 0 || SceneManager.GetActiveScene().buildIndex != 1) return;
 		GameData.playerLives.TryGetValue(GameData.myId, out int life);
 		Console.WriteLine("  my unit " + GameData.myId + ": position (" + GameData.myPosition.x.ToString("0.0") + ", " + GameData.myPosition.z.ToString("0.0") + "), life " + life
-			+ ", angle " + GameData.currentInputAngle.ToString("0.00") + (GameData.isGameActive ? "" : ", game inactive"));
+			+ ", angle " + GameData.currentInputAngle.ToString("0.00") + (GameData.isGameActive ? "" : ", game inactive")
+			+ (GameData.mainCamera != null ? "; camera (" + GameData.mainCamera.transform.position.x.ToString("0.0") + ", " + GameData.mainCamera.transform.position.z.ToString("0.0") + ")" : ""));
 		EntityManager em = World.DefaultGameObjectInjectionWorld.EntityManager;
 		int Count(params ComponentType[] types) { var a = em.CreateEntityQuery(types).ToEntityArray(Allocator.Temp); int n = a.Length; a.Dispose(); return n; }
-		Console.WriteLine("  world: players " + string.Join(" ", GameData.playerPositions.Keys.Select(id => id + (GameData.playerNames.TryGetValue(id, out string n) ? "/" + n : "") + "@" + GameData.playerPositions[id].x.ToString("0") + "," + GameData.playerPositions[id].z.ToString("0")))
-			+ "; monsters " + GameData.monsterPositions.Count + "; towers " + GameData.towerPositions.Count + "; collectables " + Count(typeof(CollectableTagComponent))
+		string At(Dictionary<int, Unity.Mathematics.float3> d, Dictionary<int, string> names) =>
+			string.Join(" ", d.Keys.Select(id => id + (names.TryGetValue(id, out string s) && s != "Monster" ? "/" + s : "") + "@" + d[id].x.ToString("0") + "," + d[id].z.ToString("0")));
+		Console.WriteLine("  world: players " + At(GameData.playerPositions, GameData.playerNames) + "; monsters " + At(GameData.monsterPositions, GameData.monsterNames)
+			+ "; towers " + At(GameData.towerPositions, GameData.towerNames) + "; collectables " + Count(typeof(CollectableTagComponent))
 			+ "; bullets " + Count(typeof(BulletTagComponent), typeof(IdBulletComponent), typeof(RadiusComponent)) + "; location meshes " + Count(typeof(LocationPositionComponent)));
 		Transform map = Find("MinimapRoot").transform;
 		Console.WriteLine("  minimap: " + string.Join(", ", Enumerable.Range(0, map.childCount).Select(i => map.GetChild(i).name).GroupBy(n => n.StartsWith("Minimap") ? n.Replace("(Clone)", "") : "tile").Select(g => g.Key + " x" + g.Count())));

@@ -294,7 +294,11 @@ namespace TwoWorldsProject
 		//MONSTERS
 		public static void AddMonsterPosition(int id, float3 position)
 		{
-			monsterPositions[id] = position;
+			// A removed monster's entities stay for the delete delay; they must not come back here.
+			if (monsterPositions.ContainsKey(id))
+			{
+				monsterPositions[id] = position;
+			}
 		}
 
 		public static void CreateMonster(int id, float3 position)
