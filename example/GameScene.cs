@@ -113,6 +113,7 @@ static class GameScene
 			s.startPoolSize = 2;
 			s.maxDistance = 60f;
 			s.moveSound = Make.Audio(Make.Go("MoveSound", sounds.transform), 2f, true);
+			s.moveSound.Play();   // Play On Awake, looping: SoundController only changes its volume
 			s.maxMoveSoundVolume = 0.6f;
 			s.moveSoundVolumeChangeSpeed = 2f;
 			s.audioSources = new[] { GamePrefabs.Sound("AS_Collect_0", 0.5f), GamePrefabs.Sound("AS_Bullet0Start", 0.3f), GamePrefabs.Sound("AS_Bullet1Start", 0.5f),

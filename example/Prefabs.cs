@@ -108,7 +108,7 @@ static class Make
 
 	public static AudioSource Audio(GameObject go, float seconds, bool loop = false)
 	{
-		return Add<AudioSource>(go, a => { a.clip = AudioClip.Create(go.name, (int)(44100 * seconds), 1, 44100, false); a.loop = loop; });
+		return Add<AudioSource>(go, a => { a.clip = AudioClip.Create(go.name, (int)(44100 * seconds), 1, 44100, false); a.loop = loop; a.playOnAwake = false; });
 	}
 
 	public static Mesh Box(float x, float y, float z)

@@ -157,8 +157,8 @@ static class Program
 		int Count(params ComponentType[] types) { var a = em.CreateEntityQuery(types).ToEntityArray(Allocator.Temp); int n = a.Length; a.Dispose(); return n; }
 		string At(Dictionary<int, Unity.Mathematics.float3> d, Dictionary<int, string> names) =>
 			string.Join(" ", d.Keys.Select(id => id + (names.TryGetValue(id, out string s) && s != "Monster" ? "/" + s : "") + "@" + d[id].x.ToString("0") + "," + d[id].z.ToString("0")));
-		Console.WriteLine("  world: players " + At(GameData.playerPositions, GameData.playerNames) + "; monsters " + At(GameData.monsterPositions, GameData.monsterNames)
-			+ "; towers " + At(GameData.towerPositions, GameData.towerNames) + "; collectables " + Count(typeof(CollectableTagComponent))
+		Console.WriteLine("  world: players " + At(GameData.playerPositions, GameData.playerNames) + "; monsters " + At(GameData.monsterPositions, GameData.monsterNames) + " (entities " + Count(typeof(MonsterTagComponent)) + ")"
+			+ "; towers " + At(GameData.towerPositions, GameData.towerNames) + " (parts " + Count(typeof(IdTowerComponent), typeof(Unity.Transforms.NonUniformScale)) + "); collectables " + Count(typeof(CollectableTagComponent))
 			+ "; bullets " + Count(typeof(BulletTagComponent), typeof(IdBulletComponent), typeof(RadiusComponent)) + "; location meshes " + Count(typeof(LocationPositionComponent)));
 		Transform map = Find("MinimapRoot").transform;
 		Console.WriteLine("  minimap: " + string.Join(", ", Enumerable.Range(0, map.childCount).Select(i => map.GetChild(i).name).GroupBy(n => n.StartsWith("Minimap") ? n.Replace("(Clone)", "") : "tile").Select(g => g.Key + " x" + g.Count())));
