@@ -1,17 +1,25 @@
-// Test helper: runs the stand-in server and the example host as the README's commands do, the host fed with input lines.
+// Test helper: runs the stand-in server and the example host as the README's commands do, on ports of their own,
+// the host fed with input lines as a player types them.
 using System;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public static class Host
+/// <summary>One run of the game (or of a test scene): input lines in, everything it printed out.</summary>
+public sealed class Game : IDisposable
 {
+	public const int TcpPort = 29933, HttpPort = 28080;
 	public static readonly string Root = FindRoot();
 	static readonly string Build = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/')));
+	readonly Process process;
+	readonly StringBuilder output = new StringBuilder();
+	int marks;
 
 	static string FindRoot()
 	{
@@ -20,62 +28,105 @@ public static class Host
 		return dir;
 	}
 
-	static string Dll(string project, string name) => Path.Combine(Root, project, "bin", Build, "net10.0", name + ".dll");
-
-	public static Process Start(string project, string name, string args, string workDir, params string[] env)
+	public static Process Start(string project, string name, string args, params string[] env)
 	{
-		var info = new ProcessStartInfo("dotnet", "\"" + Dll(project, name) + "\" " + args)
+		var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(Root, project, "bin", Build, "net10.0", name + ".dll") + "\" " + args)
 		{
-			WorkingDirectory = workDir, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false
+			WorkingDirectory = Root, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false
 		};
 		foreach (string kv in env) { string[] p = kv.Split('=', 2); info.Environment[p[0]] = p[1]; }
 		return Process.Start(info);
 	}
 
-	/// <summary>Runs the game (or a test scene) on the input lines and gives back everything it printed.</summary>
-	public static string Play(string userData, string scene, params string[] lines)
+	/// <summary>The example's remote config moved to the test ports, with the given "key": value pairs replaced.</summary>
+	public static string Config(string userData, params (string key, string json)[] values)
 	{
-		Directory.CreateDirectory(userData);
-		using Process game = Start("example", "Example", scene ?? "", Root, "UNITY_PERSISTENT_DATA=" + userData);
-		var output = new System.Text.StringBuilder();
-		game.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
-		game.ErrorDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
-		game.BeginOutputReadLine();
-		game.BeginErrorReadLine();
-		foreach (string line in lines) game.StandardInput.WriteLine(line);
-		game.StandardInput.Close();
-		if (!game.WaitForExit(120000)) game.Kill(true);
-		game.WaitForExit();
-		lock (output) return output.ToString();
+		string text = File.ReadAllText(Path.Combine(Root, "example", "content", "remote-config.json")).Replace("9933", TcpPort.ToString()).Replace("8080", HttpPort.ToString());
+		foreach (var (key, json) in values) text = Regex.Replace(text, "\"" + key + "\": [^,\\n]*", "\"" + key + "\": " + json);
+		string path = Path.Combine(userData, "remote-config.json");
+		File.WriteAllText(path, text);
+		return path;
 	}
 
-	public static string NewUserData() => Path.Combine(Path.GetTempPath(), "twoworlds-test-" + Guid.NewGuid().ToString("N"));
+	/// <summary>Starts the game with its own saved prefs (UserData) and a remote config on the test ports.</summary>
+	public Game(string userData = null, string scene = null, string config = null, params string[] env)
+	{
+		UserData = userData ?? Path.Combine(Path.GetTempPath(), "twoworlds-test-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(UserData);
+		string[] all = new[] { "UNITY_PERSISTENT_DATA=" + UserData, "UNITY_REMOTE_CONFIG=" + (config ?? Config(UserData)), "GAME_TCP_PORT=" + TcpPort, "GAME_HTTP_PORT=" + HttpPort };
+		process = Start("example", "Example", scene ?? "", Concat(all, env));
+		process.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+		process.ErrorDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+		process.BeginOutputReadLine();
+		process.BeginErrorReadLine();
+		Do("wait 0.5");
+	}
+
+	static string[] Concat(string[] a, string[] b) { var r = new string[a.Length + b.Length]; a.CopyTo(r, 0); b.CopyTo(r, a.Length); return r; }
+
+	public readonly string UserData;
+
+	/// <summary>Everything printed so far.</summary>
+	public string Output { get { lock (output) return output.ToString(); } }
+
+	/// <summary>Types the lines and waits until the game has taken all of them; gives back what they printed.</summary>
+	public string Do(params string[] lines)
+	{
+		int from = Output.Length;
+		string mark = "#mark " + (++marks);
+		foreach (string line in lines) process.StandardInput.WriteLine(line);
+		process.StandardInput.WriteLine(mark);
+		process.StandardInput.Flush();
+		for (int i = 0; i < 1800 && !Output.Contains("> " + mark) && !process.HasExited; i++) Thread.Sleep(100);
+		string all = Output;
+		return all.Substring(Math.Min(from, all.Length));
+	}
+
+	/// <summary>Types the name, picks a character and waits for the game scene to be played.</summary>
+	public string EnterGame(string name, int character = 0, float wait = 6f) =>
+		Do("type NameInput " + name, "wait 1", "click Character" + character + "Button", "wait " + wait.ToString(System.Globalization.CultureInfo.InvariantCulture), "show");
+
+	/// <summary>Closes the input and waits for the game to end.</summary>
+	public bool Exited(int ms = 30000)
+	{
+		try { process.StandardInput.Close(); } catch (IOException) { }
+		return process.WaitForExit(ms);
+	}
+
+	public void Dispose()
+	{
+		if (!Exited(10000)) process.Kill(true);
+		process.WaitForExit();
+	}
 }
 
-/// <summary>The stand-in game server on this machine's default ports, shared by the tests that need it.</summary>
+/// <summary>The stand-in game server on the test ports, shared by the tests that need it.</summary>
 public sealed class ServerFixture : IDisposable
 {
-	public readonly Process Server;
+	readonly Process server;
+	readonly StringBuilder output = new StringBuilder();
 
 	public ServerFixture()
 	{
-		Server = Host.Start("stubs/GameServer", "GameServer", "", Host.Root);
-		Server.OutputDataReceived += (s, e) => { };
-		Server.BeginOutputReadLine();
+		server = Game.Start("stubs/GameServer", "GameServer", "", "GAME_TCP_PORT=" + Game.TcpPort, "GAME_HTTP_PORT=" + Game.HttpPort, "GAME_ROOM_SIZE=3");
+		server.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+		server.BeginOutputReadLine();
 		for (int i = 0; i < 100; i++)
 		{
-			try { using var c = new TcpClient("127.0.0.1", 9933); return; }
+			try { using var c = new TcpClient("127.0.0.1", Game.TcpPort); return; }
 			catch (SocketException) { Thread.Sleep(100); }
 		}
 	}
 
-	/// <summary>Sends an admin command line to the server's stdin.</summary>
-	public void Command(string line) => Server.StandardInput.WriteLine(line);
+	public string Output { get { lock (output) return output.ToString(); } }
+
+	/// <summary>An admin line on the server's stdin.</summary>
+	public void Command(string line) { server.StandardInput.WriteLine(line); server.StandardInput.Flush(); }
 
 	public void Dispose()
 	{
-		Server.Kill(true);
-		Server.WaitForExit();
+		server.Kill(true);
+		server.WaitForExit();
 	}
 }
 
