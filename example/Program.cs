@@ -53,6 +53,8 @@ static class Program
 			}
 			else EngineHost.Run(1f / 60f);
 		}
+		// The player's window closes: the scripts get OnApplicationQuit.
+		if (!EngineHost.Quit) Application.Quit();
 		return 0;
 	}
 

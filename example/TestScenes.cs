@@ -89,16 +89,8 @@ public static class TestScenes
 			: () => "particles " + string.Join(" ", systems.Select(s => s.gameObject.name + (s.gameObject.activeSelf ? (s.isPlaying ? " playing" : " stopped") : " off"))));
 	}
 
-	// IdBulletComponent is a shared component: the generic authoring takes it when the ECS stand-in lets it.
-	static void IdBullet(GameObject go)
-	{
-		try
-		{
-			Type t = typeof(AuthoringComponent<>).MakeGenericType(typeof(IdBulletComponent));
-			t.GetField("Value").SetValue(go.AddComponent(t), new IdBulletComponent());
-		}
-		catch (ArgumentException) { }
-	}
+	// IdBulletComponent is a shared component, carried by the generic authoring like the others.
+	static void IdBullet(GameObject go) => go.AddComponent<AuthoringComponent<IdBulletComponent>>();
 
 	// modelPrefab: a root that leans with the speed (no sway, so only the speed shows) and an arm that swings on attack
 	// and dissolves.

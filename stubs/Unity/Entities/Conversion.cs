@@ -13,7 +13,7 @@ namespace Unity.Entities
 	// Unity generates one authoring MonoBehaviour per [GenerateAuthoringComponent] struct; here one generic class
 	// stands for all of them: put AuthoringComponent<SpeedComponent> on a GameObject, fill Value, and conversion
 	// gives the entity a SpeedComponent with that value.
-	public class AuthoringComponent<T> : MonoBehaviour, IAuthoringComponent where T : struct, IComponentData
+	public class AuthoringComponent<T> : MonoBehaviour, IAuthoringComponent where T : struct
 	{
 		public T Value;
 		Type IAuthoringComponent.ComponentType => typeof(T);
