@@ -85,7 +85,7 @@ namespace TwoWorldsProject
 						// distance is negative here, so each of the pair moves half of 0.75 of the
 						// overlap: radii 1 and 1 at 1.5 apart gives a 0.5 overlap and about 0.19
 						// each way.
-						float3 shiftVector = math.normalize(dir) * distance * (-0.5f * shiftCoefficient);
+						float3 shiftVector = (math.length(dir) > 0.01f ? math.normalize(dir) : Calculator.AngleToVector(UnityEngine.Random.Range(0, Mathf.PI*2))) * distance * (-0.5f * shiftCoefficient);
 						monsterShiftVectors[i] = monsterShiftVectors[i] - shiftVector;
 						monsterShiftVectors[j] = monsterShiftVectors[j] + shiftVector;
 					}
