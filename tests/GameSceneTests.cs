@@ -79,8 +79,6 @@ public class GameSceneTests
 		return Until(game, Playing);
 	}
 
-	static string NewFolder() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "twoworlds-test-" + Guid.NewGuid().ToString("N"))).FullName;
-
 	// Fires at the monster until it is gone (rockets of model 1); gives back everything shown meanwhile.
 	static string Kill(Game game, int id, string shown)
 	{
@@ -311,7 +309,7 @@ public class GameSceneTests
 	[Fact]
 	public void KillsTableFillsAndItsHiddenStateIsSaved()
 	{
-		string userData = NewFolder();
+		string userData = Game.NewFolder();
 		using (var game = new Game(userData))
 		{
 			string shown = Play(game, "Kira", 1);
@@ -406,7 +404,7 @@ public class GameSceneTests
 			string shown = Until(game, s => s.Contains("DisconnectScreenReason"), 30);
 			Assert.Contains("DisconnectScreenReason: Login error: Zone 'Nowhere' does not exist", shown);
 		}
-		using (var game = new Game(env: "UNITY_STREAMING_ASSETS=" + NewFolder()))
+		using (var game = new Game(env: "UNITY_STREAMING_ASSETS=" + Game.NewFolder()))
 		{
 			game.EnterGame("Cid", 0, 1.5f);
 			string shown = Until(game, s => s.Contains("ContentErrorScreen"), 30);
@@ -429,7 +427,7 @@ public class GameSceneTests
 				try { using var c = new TcpClient("127.0.0.1", tcp); break; }
 				catch (SocketException) { Thread.Sleep(100); }
 			}
-			string folder = NewFolder();
+			string folder = Game.NewFolder();
 			string config = Game.Config(folder, ("ip_request", "\"http://127.0.0.1:" + http + "/ip\""), ("tcp_port", tcp.ToString()));
 			using var first = new Game(config: config);
 			using var second = new Game(config: config);
@@ -470,7 +468,7 @@ public class GameSceneTests
 		}) { IsBackground = true }.Start();
 		try
 		{
-			string folder = NewFolder();
+			string folder = Game.NewFolder();
 			using var game = new Game(folder, config: Game.Config(folder, ("tcp_port", ((IPEndPoint)proxy.LocalEndpoint).Port.ToString())));
 			Play(game, "Lag");
 			string shown = Until(game, s => Number(s, @"lag (\d+) ms") > 0, 30);

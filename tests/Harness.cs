@@ -48,11 +48,13 @@ public sealed class Game : IDisposable
 		return path;
 	}
 
+	/// <summary>A new empty folder (saved prefs, config copies, an empty content root).</summary>
+	public static string NewFolder() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "twoworlds-test-" + Guid.NewGuid().ToString("N"))).FullName;
+
 	/// <summary>Starts the game with its own saved prefs (UserData) and a remote config on the test ports.</summary>
 	public Game(string userData = null, string scene = null, string config = null, params string[] env)
 	{
-		UserData = userData ?? Path.Combine(Path.GetTempPath(), "twoworlds-test-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(UserData);
+		UserData = userData ?? NewFolder();
 		string[] all = new[] { "UNITY_PERSISTENT_DATA=" + UserData, "UNITY_REMOTE_CONFIG=" + (config ?? Config(UserData)), "GAME_TCP_PORT=" + TcpPort, "GAME_HTTP_PORT=" + HttpPort };
 		process = Start("example", "Example", scene ?? "", Concat(all, env));
 		process.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };

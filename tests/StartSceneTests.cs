@@ -5,17 +5,10 @@ using Xunit;
 [Collection("server")]
 public class StartSceneTests
 {
-	static string NewUserData()
-	{
-		string userData = Path.Combine(Path.GetTempPath(), "twoworlds-test-" + System.Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(userData);
-		return userData;
-	}
-
 	[Fact]
 	public void OpensWithRemoteConfigApplied()
 	{
-		string userData = NewUserData();
+		string userData = Game.NewFolder();
 		using var game = new Game(userData, config: Game.Config(userData, ("unit_1_model", "\"Mortar\""), ("tcp_port", "29999")));
 		string shown = game.Do("show");
 		Assert.Contains("[Analytics] game_start", game.Output);
@@ -74,7 +67,7 @@ public class StartSceneTests
 	[Fact]
 	public void NoServerGivesTheRetryPromptAndRetryReloadsTheStartScene()
 	{
-		string userData = NewUserData();
+		string userData = Game.NewFolder();
 		using var game = new Game(userData, config: Game.Config(userData, ("tcp_port", "29999")));
 		string failed = game.Do("type NameInput Bob", "wait 1", "click Character0Button", "wait 0.5", "show");
 		Assert.Contains("RetryScreenReason: Unable to connect to 127.0.0.1:29999", failed);
@@ -89,7 +82,7 @@ public class StartSceneTests
 	[Fact]
 	public void IpLookUpFailuresGiveTheirReasonsAfterTheWait()
 	{
-		string missing = NewUserData(), notIp = NewUserData();
+		string missing = Game.NewFolder(), notIp = Game.NewFolder();
 		using var noPage = new Game(missing, config: Game.Config(missing, ("ip_request", "\"http://127.0.0.1:" + Game.HttpPort + "/nothing\"")));
 		using var badReply = new Game(notIp, config: Game.Config(notIp, ("ip_request", "\"http://127.0.0.1:" + Game.HttpPort + "/content/remote-config.json\"")));
 		noPage.Do("type NameInput Bob", "wait 1", "click Character0Button");
@@ -101,7 +94,7 @@ public class StartSceneTests
 	[Fact]
 	public void HttpPortToggleIsSavedAndUsedToConnect()
 	{
-		string userData = NewUserData();
+		string userData = Game.NewFolder();
 		string config = Game.Config(userData, ("bluebox_port", "29998"));
 		using (var game = new Game(userData, config: config))
 			Assert.Contains("RetryScreenReason: Unable to connect to 127.0.0.1:29998", game.Do("toggle HttpToggle on", "type NameInput Bob", "wait 1", "click Character0Button", "wait 0.5", "show"));
@@ -112,7 +105,7 @@ public class StartSceneTests
 	[Fact]
 	public void VolumeSliderIsSavedWithIconAndListenerVolume()
 	{
-		string userData = NewUserData();
+		string userData = Game.NewFolder();
 		using (var game = new Game(userData))
 			game.Do("slide VolumeSlider 0");
 		using var again = new Game(userData);
@@ -125,7 +118,7 @@ public class StartSceneTests
 	[Fact]
 	public void MusicSwitchIsSaved()
 	{
-		string userData = NewUserData();
+		string userData = Game.NewFolder();
 		using (var game = new Game(userData))
 			Assert.Contains("sprite music_off", game.Do("show", "click MusicButton"));
 		using var again = new Game(userData);
