@@ -181,6 +181,8 @@ public class GameSceneTests
 	{
 		using var game = new Game();
 		Assert.DoesNotContain("EnemyName", Play(game, "Hal"));
+		// My own unit is not selected.
+		Assert.DoesNotContain("EnemyName", Last(game.Do("mouse 640 360", "wait 0.2", "show")));
 		string shown = AtSpawn(game, 10, 0);
 		var target = Monster(shown, 10, 0);
 		string over = Last(game.Do("mouse " + At(Me(shown), target.x, target.z), "wait 0.2", "show"));
@@ -418,7 +420,7 @@ public class GameSceneTests
 	[Fact]
 	public void FullRoomAndServerGoneShowTheirScreens()
 	{
-		const int tcp = 29977, http = 28077;
+		int tcp = Game.FreePort(), http = Game.FreePort();
 		using var own = Game.Start("stubs/GameServer", "GameServer", "", "GAME_TCP_PORT=" + tcp, "GAME_HTTP_PORT=" + http, "GAME_ROOM_SIZE=1");
 		try
 		{

@@ -3,6 +3,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -14,7 +15,7 @@ using Xunit;
 /// <summary>One run of the game (or of a test scene): input lines in, everything it printed out.</summary>
 public sealed class Game : IDisposable
 {
-	public const int TcpPort = 29933, HttpPort = 28080;
+	public static readonly int TcpPort = FreePort(), HttpPort = FreePort();
 	public static readonly string Root = FindRoot();
 	static readonly string Build = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/')));
 	readonly Process process;
@@ -46,6 +47,16 @@ public sealed class Game : IDisposable
 		string path = Path.Combine(userData, "remote-config.json");
 		File.WriteAllText(path, text);
 		return path;
+	}
+
+	/// <summary>A loopback port that nothing listens on now.</summary>
+	public static int FreePort()
+	{
+		var listener = new TcpListener(IPAddress.Loopback, 0);
+		listener.Start();
+		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+		listener.Stop();
+		return port;
 	}
 
 	/// <summary>A new empty folder (saved prefs, config copies, an empty content root).</summary>

@@ -18,7 +18,7 @@ public class TestScenesTests
 				Assert.Contains(line, log);
 		}
 		// NetworkControllerNext connects to port 9933, fixed in its code: a server of its own there (one already there answers as well).
-		Process server = Game.Start("stubs/GameServer", "GameServer", "", "GAME_TCP_PORT=9933", "GAME_HTTP_PORT=9933");
+		Process server = Game.Start("stubs/GameServer", "GameServer", "", "GAME_TCP_PORT=9933", "GAME_HTTP_PORT=" + Game.FreePort());
 		try
 		{
 			for (int i = 0; i < 100; i++)
