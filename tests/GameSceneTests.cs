@@ -99,7 +99,8 @@ public class GameSceneTests
 	{
 		using var game = new Game();
 		string loading = game.Do("type NameInput Ada", "wait 1", "click Character0Button");
-		for (int i = 0; i < 150 && !Playing(Last(loading)); i++) loading += game.Do("wait 0.03", "show");
+		// A show every frame: the loading screen may be up for a few frames only.
+		for (int i = 0; i < 500 && !Playing(Last(loading)); i++) loading += game.Do("wait 0.01", "show");
 		string shown = Last(game.Do("wait 1.5", "show"));
 		Assert.Contains("OnLogin, user: Ada", game.Output);
 		Assert.Contains("OnRoomJoin, room: Arena", game.Output);
