@@ -98,9 +98,8 @@ public class GameSceneTests
 	public void StartUpLogsInShowsProgressAndFadesIntoPlay()
 	{
 		using var game = new Game();
-		string loading = game.Do("type NameInput Ada", "wait 1", "click Character0Button");
-		// A show every frame: the loading screen may be up for a few frames only.
-		for (int i = 0; i < 500 && !Playing(Last(loading)); i++) loading += game.Do("wait 0.01", "show");
+		// A show every frame, all typed at once: the loading screen may be up for a few frames only.
+		string loading = game.Do(new[] { "type NameInput Ada", "wait 1", "click Character0Button" }.Concat(Repeat(300, "wait 0.01", "show")).ToArray());
 		string shown = Last(game.Do("wait 1.5", "show"));
 		Assert.Contains("OnLogin, user: Ada", game.Output);
 		Assert.Contains("OnRoomJoin, room: Arena", game.Output);
