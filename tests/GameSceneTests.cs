@@ -421,14 +421,9 @@ public class GameSceneTests
 	public void FullRoomAndServerGoneShowTheirScreens()
 	{
 		int tcp = Game.FreePort(), http = Game.FreePort();
-		using var own = Game.Start("stubs/GameServer", "GameServer", "", "GAME_TCP_PORT=" + tcp, "GAME_HTTP_PORT=" + http, "GAME_ROOM_SIZE=1");
+		using var own = Game.StartServer(tcp, http, "GAME_ROOM_SIZE=1");
 		try
 		{
-			for (int i = 0; i < 100; i++)
-			{
-				try { using var c = new TcpClient("127.0.0.1", tcp); break; }
-				catch (SocketException) { Thread.Sleep(100); }
-			}
 			string folder = Game.NewFolder();
 			string config = Game.Config(folder, ("ip_request", "\"http://127.0.0.1:" + http + "/ip\""), ("tcp_port", tcp.ToString()));
 			using var first = new Game(config: config);

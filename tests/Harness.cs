@@ -39,6 +39,18 @@ public sealed class Game : IDisposable
 		return Process.Start(info);
 	}
 
+	/// <summary>Starts the stand-in server on these ports and waits until it takes connections.</summary>
+	public static Process StartServer(int tcp, int http, params string[] env)
+	{
+		Process server = Start("stubs/GameServer", "GameServer", "", Concat(new[] { "GAME_TCP_PORT=" + tcp, "GAME_HTTP_PORT=" + http }, env));
+		for (int i = 0; i < 100; i++)
+		{
+			try { using var c = new TcpClient("127.0.0.1", tcp); break; }
+			catch (SocketException) { Thread.Sleep(100); }
+		}
+		return server;
+	}
+
 	/// <summary>The example's remote config moved to the test ports, with the given "key": value pairs replaced.</summary>
 	public static string Config(string userData, params (string key, string json)[] values)
 	{
@@ -121,14 +133,9 @@ public sealed class ServerFixture : IDisposable
 
 	public ServerFixture()
 	{
-		server = Game.Start("stubs/GameServer", "GameServer", "", "GAME_TCP_PORT=" + Game.TcpPort, "GAME_HTTP_PORT=" + Game.HttpPort, "GAME_ROOM_SIZE=3");
+		server = Game.StartServer(Game.TcpPort, Game.HttpPort, "GAME_ROOM_SIZE=3");
 		server.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
 		server.BeginOutputReadLine();
-		for (int i = 0; i < 100; i++)
-		{
-			try { using var c = new TcpClient("127.0.0.1", Game.TcpPort); return; }
-			catch (SocketException) { Thread.Sleep(100); }
-		}
 	}
 
 	public string Output { get { lock (output) return output.ToString(); } }

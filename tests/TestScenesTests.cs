@@ -1,8 +1,6 @@
 // The project's test scenes (PLAN 26-27), each run by the example host as `Example SCENE`.
 using System;
 using System.Diagnostics;
-using System.Net.Sockets;
-using System.Threading;
 using Xunit;
 
 [Collection("server")]
@@ -18,14 +16,9 @@ public class TestScenesTests
 				Assert.Contains(line, log);
 		}
 		// NetworkControllerNext connects to port 9933, fixed in its code: a server of its own there (one already there answers as well).
-		Process server = Game.Start("stubs/GameServer", "GameServer", "", "GAME_TCP_PORT=9933", "GAME_HTTP_PORT=" + Game.FreePort());
+		Process server = Game.StartServer(9933, Game.FreePort());
 		try
 		{
-			for (int i = 0; i < 100; i++)
-			{
-				try { using var c = new TcpClient("127.0.0.1", 9933); break; }
-				catch (SocketException) { Thread.Sleep(100); }
-			}
 			using var next = new Game(scene: "NetworkControllerNext");
 			string log = next.Do("click ConnectButton", "wait 1.5");
 			foreach (string line in new[] { "Click connect", "Connect to server: True", "Connection mode is: socket", "Login success", "Join to the room Arena", "User data updates: test", "Proximity list update" })
