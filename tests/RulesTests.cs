@@ -203,23 +203,29 @@ public class RulesTests
 		finally { Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA", before); }
 	}
 
-	[Fact]
-	public void LocationTasksKeepTheNewestRequestAndFullSlotsEvictTheFarthest()
+	// The example's world through the game scene's loader, within -bound..bound on both axes.
+	static void StartLocations(bool skipUnloadTextAssets, int bound)
 	{
 		EngineHost.Reset();
 		EngineHost.Step(0.02f);
 		var runner = new GameObject("Locations").AddComponent<Runner>();
 		var sceneRoot = new GameObject("Game");
 		sceneRoot.SetActive(false);
-		var game = sceneRoot.AddComponent<GameSceneController>();
-		LoadLocationsController.PreInit(false, Path.Combine(Game.Root, "example", "content", "bundles") + "/", "locations_xml", "locations_so", false, false, false, true, 10f);
+		LoadLocationsController.PreInit(false, Path.Combine(Game.Root, "example", "content", "bundles") + "/", "locations_xml", "locations_so", false, false, skipUnloadTextAssets, true, 10f);
 		var loader = new InitialLoaderDataClass();
-		var initial = runner.StartCoroutine(LoadLocationsController.InitialLoaderProcess("bundles", "global", loader));
+		runner.StartCoroutine(LoadLocationsController.InitialLoaderProcess("bundles", "global", loader));
 		for (int i = 0; i < 600 && loader.navmesh == null; i++) EngineHost.Step(0.02f);
 		Assert.False(loader.isFail);
+		LoadLocationsController.Init(-bound, bound, -bound, bound, "loc", runner, loader.manifest, sceneRoot.AddComponent<GameSceneController>());
+	}
+
+	static void Settle() { for (int i = 0; i < 1500 && EngineHost.Exceptions.Count == 0; i++) EngineHost.Step(0.02f); }
+
+	[Fact]
+	public void LocationTasksKeepTheNewestRequestAndFullSlotsEvictTheFarthest()
+	{
 		// Bounds wider than the world's 5 x 5: a location missing from the manifest still takes a slot.
-		LoadLocationsController.Init(-5, 5, -5, 5, "loc", runner, loader.manifest, game);
-		void Settle() { for (int i = 0; i < 1500 && EngineHost.Exceptions.Count == 0; i++) EngineHost.Step(0.02f); }
+		StartLocations(false, 5);
 		int Emitted() => LoadLocationsController.emitedLocations.Count(l => l.boolValue);
 		TextWriter console = Console.Out;
 		var log = new StringWriter();
@@ -255,5 +261,86 @@ public class RulesTests
 			Console.SetOut(console);
 			LoadLocationsController.Deinit();
 		}
+	}
+
+	[Fact]
+	public void LocationsReloadedWhileTextAssetsStayLoadedKeepTheirGeometry()
+	{
+		StartLocations(true, 2);
+		var meshes = LoadLocationsController.manager.CreateEntityQuery(typeof(Unity.Rendering.RenderMesh));
+		TextWriter console = Console.Out;
+		var log = new StringWriter();
+		try
+		{
+			Console.SetOut(log);
+			LoadLocationsController.UpdateLoadLocation(0, 0);
+			Settle();
+			int loaded = meshes.CalculateEntityCount();
+			// The columns u = -1 and 0 are dropped and loaded again from the bundles that stayed loaded.
+			LoadLocationsController.DeleteLocations(2, 0, true, false);
+			Settle();
+			Assert.True(meshes.CalculateEntityCount() < loaded);
+			LoadLocationsController.UpdateLoadLocation(0, 0);
+			Settle();
+			Console.SetOut(console);
+			Assert.DoesNotContain("Fail to load asset bundle", log.ToString());
+			Assert.Equal(loaded, meshes.CalculateEntityCount());
+			Assert.Empty(EngineHost.Exceptions);
+		}
+		finally
+		{
+			Console.SetOut(console);
+			LoadLocationsController.Deinit();
+		}
+	}
+
+	[Fact]
+	public void FadeScreenOnARawImageFadesAndBlocksClicksOnlyWhileFading()
+	{
+		EngineHost.Reset();
+		var screen = new GameObject("Fade");
+		screen.SetActive(false);
+		var raw = screen.AddComponent<RawImage>();
+		screen.AddComponent<FadeScreenController>().useRawImage = true;
+		screen.SetActive(true);
+		var fade = screen.GetComponent<FadeScreenController>();
+		fade.speed = 4f;
+		fade.Activate(false, 1f);
+		Assert.True(raw.raycastTarget);
+		for (int i = 0; i < 30; i++) EngineHost.Step(0.02f);
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.False(fade.isActive);
+		Assert.True(raw.color.a <= 0f);
+		Assert.False(raw.raycastTarget);
+	}
+
+	[Fact]
+	public void AControlledEffectsTimerSparesTheEffectThatReusedItsSlot()
+	{
+		EngineHost.Reset();
+		EngineHost.Step(0.02f);
+		var runner = new GameObject("Effects").AddComponent<Runner>();
+		var prefab = new GameObject("Spark");
+		prefab.SetActive(false);
+		var particles = new GameObject("SparkParticles");
+		particles.transform.SetParent(prefab.transform, false);
+		var system = particles.AddComponent<ParticleSystem>();
+		var main = system.main;
+		main.duration = 10f;
+		particles.AddComponent<ParticlesCallbacks>();
+		prefab.AddComponent<ParticlesController>().particles = new[] { system };
+		var pool = new PoolEffectClass(1, prefab, runner);
+		// The first effect ends early (its timer would stop it at 1.1 s); the second takes its slot for 3 s.
+		int first = pool.ActivateControlled(Vector3.zero, Quaternion.identity, 1f);
+		GameObject effect = UnityEngine.Object.FindObjectOfType<ParticlesController>().gameObject;
+		pool.DeactivateControlled(first);
+		for (int i = 0; i < 5; i++) EngineHost.Step(0.02f);
+		Assert.False(effect.activeSelf);
+		Assert.Equal(first, pool.ActivateControlled(Vector3.one, Quaternion.identity, 3f));
+		for (int i = 0; i < 75; i++) EngineHost.Step(0.02f);
+		Assert.True(effect.activeSelf);
+		for (int i = 0; i < 100; i++) EngineHost.Step(0.02f);
+		Assert.False(effect.activeSelf);
+		Assert.Empty(EngineHost.Exceptions);
 	}
 }

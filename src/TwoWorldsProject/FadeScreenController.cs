@@ -55,8 +55,8 @@ namespace TwoWorldsProject {
 					} else {
 						if(!direction) {
 							// A finished fade-out stops blocking clicks; Activate turns blocking
-							// back on. Both use Image even when useRawImage is set.
-							GetComponent<Image>().raycastTarget = false;
+							// back on.
+							(useRawImage ? (Graphic)rawImage : image).raycastTarget = false;
 						}
 					}
 				}
@@ -84,7 +84,7 @@ namespace TwoWorldsProject {
 		/// scene load starts.
 		/// </summary>
 		public void Activate(bool dir, float startAlpha, bool disableWait = false, int finishScene = -1, bool delEnd = false, bool destroyParentValue = false, bool killApplication = false) {
-			GetComponent<Image>().raycastTarget = true;
+			(useRawImage ? (Graphic)rawImage : image).raycastTarget = true;
 			direction = dir;
 			deleteAtEnd = delEnd;
 			destroyParent = destroyParentValue;

@@ -283,11 +283,11 @@ namespace TwoWorldsProject
 
                 OWEHelpers.Log("InitialLoaderProcess, manifestBundle: " + manifestBundle.ToString());
 
-                // The manifest is logged before the null check below, so a missing manifest throws
-                // on ToString at this point instead of reaching the error branch.
+                // The manifest is logged before the null check below; a missing one logs empty and
+                // reaches the error branch.
                 AssetBundleManifest manifest = manifestBundle.LoadAsset<AssetBundleManifest>("AssetBundleManifest");
 
-                OWEHelpers.Log("InitialLoaderProcess, manifest: " + manifest.ToString());
+                OWEHelpers.Log("InitialLoaderProcess, manifest: " + manifest);
 
                 loaderData.manifest = manifest;
 
@@ -712,12 +712,11 @@ namespace TwoWorldsProject
                         {
                             bundlesCounts.Remove(nm);
 
-                            if (loadedBundles.ContainsKey(nm))
+                            // Under skipUnloadTextAssets the bundle stays loaded and in loadedBundles,
+                            // so the next request reuses it.
+                            if (loadedBundles.ContainsKey(nm) && !skipUnloadTextAssets)
                             {
-                                // The bundle leaves loadedBundles even when it is not unloaded,
-                                // for example under skipUnloadTextAssets, so the next request
-                                // loads it again.
-                                if (loadedBundles[nm] != null && isActive && !skipUnloadTextAssets)
+                                if (loadedBundles[nm] != null && isActive)
                                 {
                                     loadedBundles[nm].Unload(true);
                                 }
@@ -953,12 +952,15 @@ namespace TwoWorldsProject
                     }
 
                     // The chunk description bundle is not reference-counted. It is dropped as soon
-                    // as its structure has been read.
-                    loadedBundles.Remove(locationRelativePath);
-
-                    if (locationBundle != null && isActive && !skipUnloadTextAssets)
+                    // as its structure has been read, unless skipUnloadTextAssets keeps it for reuse.
+                    if (!skipUnloadTextAssets)
                     {
-                        locationBundle.Unload(true);
+                        loadedBundles.Remove(locationRelativePath);
+
+                        if (locationBundle != null && isActive)
+                        {
+                            locationBundle.Unload(true);
+                        }
                     }
                 }
             }

@@ -155,7 +155,7 @@ namespace TwoWorldsProject
                 GetComponent<GameSceneController>().SayFinishInitLocations();
             }
             //принудительно загружаем начальную локацию
-            if (skipLoadLocarions)
+            if (skipLoadLocarions && !isFail)
             {
                 GetComponent<GameSceneController>().SayLoadLocation(0,0);
             }

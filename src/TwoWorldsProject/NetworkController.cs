@@ -183,6 +183,7 @@ namespace TwoWorldsProject
             sfs.AddEventListener(SFSEvent.ADMIN_MESSAGE, OnAdminMessage);
             sfs.AddEventListener(SFSEvent.MODERATOR_MESSAGE, OnModeratorMessage);
             sfs.AddEventListener(SFSEvent.PRIVATE_MESSAGE, OnPrivateMessage);
+            sfs.AddEventListener(SFSEvent.PUBLIC_MESSAGE, OnPublicMessage);
             //--------------------------------------------------------
             // Set connection parameters
             ConfigData connectionConfigData = new ConfigData();
@@ -242,6 +243,7 @@ namespace TwoWorldsProject
                 sfs.RemoveEventListener(SFSEvent.ADMIN_MESSAGE, OnAdminMessage);
                 sfs.RemoveEventListener(SFSEvent.MODERATOR_MESSAGE, OnModeratorMessage);
                 sfs.RemoveEventListener(SFSEvent.PRIVATE_MESSAGE, OnPrivateMessage);
+                sfs.RemoveEventListener(SFSEvent.PUBLIC_MESSAGE, OnPublicMessage);
                 sfs = null;
                 isSFSInit = false;
             }
@@ -489,9 +491,6 @@ namespace TwoWorldsProject
             GameData.MessageCome((string)evt.Params["message"], adminName, MessageTypes.Moderator);
         }
 
-        /// <summary>
-        /// Nothing registers this handler in ConnectSFS, so public messages never reach it.
-        /// </summary>
         public void OnPublicMessage(BaseEvent evt)
         {
             User sender = (User)evt.Params["sender"];

@@ -46,6 +46,8 @@ namespace TwoWorldsProject
             // The port is fixed in code, while host and zone come from the inspector fields.
             connectData.Port = 9933;
 
+            // An earlier client is disconnected first, so its socket does not stay open.
+            DisposeSFS();
             // Initialize SFS2X client and add listeners
             sfs = new SmartFox();
             sfs.AddEventListener(SFSEvent.CONNECTION, OnConnection);
@@ -98,6 +100,8 @@ namespace TwoWorldsProject
             DebugLog("Connect to server: " + evt.Params["success"]);
             DebugLog("SFS2X API version: " + sfs.Version);
             DebugLog("Connection mode is: " + sfs.ConnectionMode);
+            if (!(bool)evt.Params["success"])
+                return;
 
             ISFSObject loginParams = new SFSObject();
             loginParams.PutInt("model_index", 0);

@@ -14,6 +14,9 @@ namespace TwoWorldsProject
         private List<Transform> tfm;
         private List<ParticlesController> particle;
         private List<int> usedIndexes;
+        // The activation each controlled index is playing for; its timer only stops that one.
+        private Dictionary<int, int> controlledActivations = new Dictionary<int, int>();
+        private int activationCount;
         private GameObject _master;
         private GameObject root;
         private MonoBehaviour monobeh;
@@ -44,6 +47,7 @@ namespace TwoWorldsProject
             tfm.Clear();
             particle.Clear();
             usedIndexes.Clear();
+            controlledActivations.Clear();
         }
 
         //Create new particle and add to pool lists
@@ -113,7 +117,8 @@ namespace TwoWorldsProject
 
             // The timer runs 10% longer than the requested life, e.g. 2 s becomes 2.2 s, to give
             // the effect time to end on its own first.
-            monobeh.StartCoroutine(ControlledLifeTimer(Time.time, lifeTime * 1.1f, id));
+            controlledActivations[id] = ++activationCount;
+            monobeh.StartCoroutine(ControlledLifeTimer(Time.time, lifeTime * 1.1f, id, activationCount));
 
             return id;
         }
@@ -150,19 +155,20 @@ namespace TwoWorldsProject
             // Runs even when the index is beyond the lists, so a stale index still leaves the used
             // set.
             usedIndexes.Remove(index);
+            controlledActivations.Remove(index);
         }
 
         //Prevent effectd to be hanged
-        private IEnumerator ControlledLifeTimer(float startTime, float time, int index)
+        private IEnumerator ControlledLifeTimer(float startTime, float time, int index, int activation)
         {
             // Waits one frame per iteration until the deadline passes.
             while (Time.time - startTime < time)
             {
                 yield return -1;
             }
-            // Stops the effect only if it has not already finished; the index may have been reused
-            // by then.
-            if (usedIndexes.Contains(index))
+            // Stops the effect only if it has not already finished and its index has not been
+            // reused by another activation since.
+            if (usedIndexes.Contains(index) && controlledActivations.TryGetValue(index, out int current) && current == activation)
             {
                 DeactivateControlled(index);
             }

@@ -2048,12 +2048,10 @@ namespace TwoWorldsProject
                 radius = itemRadius
             };
 
-            // Both values come from the arguments in the order shown. Readers of HostComponent see
-            // exactly these assignments.
             HostComponent host = new HostComponent
             {
-                hostId = itemHostType,
-                hostType = itemHostId
+                hostId = itemHostId,
+                hostType = itemHostType
             };
 
             // A player's bullet starts lifted by the shift's y and pushed forward along the shot

@@ -76,9 +76,11 @@ namespace TwoWorldsProject
 
 		public void OnConnection(BaseEvent evt)
 		{
-			// The login request is sent regardless of success.
+			// The login request is sent only on success.
 			bool success = (bool)evt.Params["success"];
 			Debug.Log("Connect: " + success);
+			if (!success)
+				return;
 			ISFSObject paremeters = new SFSObject();
 			// Login parameters the server reads: a model index and whether map data is wanted.
 			paremeters.PutByte("modelIndex", 1);

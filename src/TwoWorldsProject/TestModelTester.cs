@@ -114,6 +114,8 @@ namespace TwoWorldsProject
                             isActive = false
                         });
                         RenderMesh mesh = managet.GetSharedComponentData<RenderMesh>(entities[i]);
+                        // The entity's own dissolve copy is released along with it.
+                        Destroy(mesh.material);
                         managet.SetSharedComponentData<RenderMesh>(entities[i], new RenderMesh()
                         {
                             castShadows = UnityEngine.Rendering.ShadowCastingMode.Off,

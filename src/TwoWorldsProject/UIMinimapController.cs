@@ -229,6 +229,9 @@ namespace TwoWorldsProject
 					}
 				}
 			}
+
+			if (playerBuffer.ContainsKey (id))
+				playerBuffer.Remove (id);
 		}
 
 		//--------------------------------------------------------------------------------------------------------------
@@ -314,7 +317,7 @@ namespace TwoWorldsProject
 			}
 
 			// Monsters are also dropped from the buffer so one removed before Init is not created
-			// later; players and towers have no such step.
+			// later; players do the same, towers have no such step.
 			if (monsterBuffer.ContainsKey (id))
 				monsterBuffer.Remove (id);
 		}

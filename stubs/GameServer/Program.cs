@@ -189,7 +189,7 @@ class Program
 		else if (t == "pub" && p != null && p.InRoom)
 		{
 			Log($"chat '{p.Name}': {m.GetUtfString("message")}");
-			Ext(Room, "RPCChatMessage", O("sender", p.Name, "senderId", p.Id, "message", m.GetUtfString("message")));
+			Send(Room, Msg(SFSEvent.PUBLIC_MESSAGE, "message", m.GetUtfString("message"), "sender", O("id", p.Id, "n", p.Name, "v", O())));
 		}
 	}
 

@@ -32,5 +32,6 @@ namespace Sfs2X.Core
 		public static readonly string ADMIN_MESSAGE = "adminMessage";
 		public static readonly string MODERATOR_MESSAGE = "moderatorMessage";
 		public static readonly string PRIVATE_MESSAGE = "privateMessage";
+		public static readonly string PUBLIC_MESSAGE = "publicMessage";
 	}
 }

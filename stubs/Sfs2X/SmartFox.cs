@@ -255,7 +255,7 @@ namespace Sfs2X
 				p["cmd"] = m.GetUtfString("cmd");
 				p["params"] = m.GetSFSObject("params");
 			}
-			else if (t == SFSEvent.ADMIN_MESSAGE || t == SFSEvent.MODERATOR_MESSAGE || t == SFSEvent.PRIVATE_MESSAGE)
+			else if (t == SFSEvent.ADMIN_MESSAGE || t == SFSEvent.MODERATOR_MESSAGE || t == SFSEvent.PRIVATE_MESSAGE || t == SFSEvent.PUBLIC_MESSAGE)
 			{
 				p["message"] = m.GetUtfString("message");
 				p["sender"] = UserOf(m.GetSFSObject("sender"));
