@@ -7,19 +7,19 @@ public static class Calculator
 {
 	public static bool IsIP(string data)
 	{
-		string[] sip = data.Split('.');
-		if (sip.Length == 4)
+		string[] parts = data.Split('.');
+		if (parts.Length == 4)
 		{
 			for (int i = 0; i < 4; i++)
 			{
-				string ip = sip[i];
-				if (ip.Length > 0)
+				string part = parts[i];
+				if (part.Length > 0)
 				{
-					int offset;
+					int number;
 					// int.TryParse also accepts a leading sign and spaces, so " +1" parses.
-					if (int.TryParse(ip, out offset))
+					if (int.TryParse(part, out number))
 					{
-						if (offset < 0 || offset > 255)
+						if (number < 0 || number > 255)
 						{
 							return false;
 						}
@@ -74,9 +74,9 @@ public static class Calculator
 		// Scaling by 256 instead of 255 puts inputs just below 1 on 256, and IntToHex then gives
 		// "f" for the overflowing digit; 0.5 gives 128, which is "80".
 		int intValue = (int)(value * 256);
-		int a = intValue / 16;
-		int b = intValue - a * 16;
-		return IntToHex(a) + IntToHex(b);
+		int high = intValue / 16;
+		int low = intValue - high * 16;
+		return IntToHex(high) + IntToHex(low);
     }
 
 
