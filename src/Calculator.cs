@@ -193,10 +193,10 @@ public static class Calculator
 	{
 		// Index 0 maps to pi/2, each step adds pi/4; index 6 gives 2pi and stays 2pi, index 7
 		// wraps to pi/4.
-		float angle = dirIndex * 3.1415926f / 4 + 3.1415926f / 2;
-		if (angle > 2 * 3.1415926f)
+		float angle = dirIndex * Mathf.PI / 4 + Mathf.PI / 2;
+		if (angle > 2 * Mathf.PI)
 		{
-			angle -= 2 * 3.1415926f;
+			angle -= 2 * Mathf.PI;
 		}
 		return angle;
 	}
@@ -230,9 +230,9 @@ public static class Calculator
         {
 			if(direction.x < 0)
             {
-				return 3.1415926f - math.asin(direction.z);
+				return Mathf.PI - math.asin(direction.z);
             }
-			return 2 * 3.1415926f + math.asin(direction.z);
+			return 2 * Mathf.PI + math.asin(direction.z);
         }
     }
 
@@ -242,13 +242,13 @@ public static class Calculator
 	/// </summary>
 	public static float NormalizeAngle(float angle)
 	{
-		if (angle > 2 * 3.1415926f)
+		if (angle > 2 * Mathf.PI)
 		{
-			return angle - 2 * 3.1415926f;
+			return angle - 2 * Mathf.PI;
 		}
 		if (angle < 0)
 		{
-			return angle + 2 * 3.1415926f;
+			return angle + 2 * Mathf.PI;
 		}
 		return angle;
 	}
@@ -264,7 +264,7 @@ public static class Calculator
 		if (targetAngle > angle)
 		{
 			float fromUpper = targetAngle - angle;
-			float fromDown = 2 * 3.1415926f - targetAngle + angle;
+			float fromDown = 2 * Mathf.PI - targetAngle + angle;
 			if (math.min(fromUpper, fromDown) < moveAngle)
 			{
 				return targetAngle;
@@ -286,7 +286,7 @@ public static class Calculator
 		else
 		{
 			float fromUpper = angle - targetAngle;
-			float fromDown = 2 * 3.1415926f - angle + targetAngle;
+			float fromDown = 2 * Mathf.PI - angle + targetAngle;
 			if (math.min(fromUpper, fromDown) < moveAngle)
 			{
 				return targetAngle;
@@ -349,14 +349,14 @@ public static class Calculator
 
 	public static float GetBallisticPosition(float time, float startVerticalSpeed, float force)
     {
-		// t is the time of the apex; past it the height falls symmetrically.
-		float t = startVerticalSpeed / force;
-		if (time < t)
+		// Past the apex the height falls symmetrically.
+		float apexTime = startVerticalSpeed / force;
+		if (time < apexTime)
         {
 			return startVerticalSpeed * time - time * time * force / 2;
         }
-		float t2 = time - t;
-		return startVerticalSpeed * startVerticalSpeed / (2 * force) - t2 * t2 * force / 2;
+		float fallTime = time - apexTime;
+		return startVerticalSpeed * startVerticalSpeed / (2 * force) - fallTime * fallTime * force / 2;
 	}
 
 
@@ -367,7 +367,7 @@ public static class Calculator
 	}
 
 
-	public static void SetPathMeshPositions(Mesh mesh, float3 target, float startheight, float speed, float force)
+	public static void SetPathMeshPositions(Mesh mesh, float3 target, float startHeight, float speed, float force)
     {
 		Vector3[] vertices = mesh.vertices;
 		int count = vertices.Length / 2;
@@ -375,11 +375,11 @@ public static class Calculator
 		float step = math.length(target) / (speed * (count - 1));
 		float positionStep = step * speed;
 		float time = math.length(target) / speed;
-		float startVertivalSpeed = GetBallisticStartVerticalSpeed(force, time, startheight);
+		float startVerticalSpeed = GetBallisticStartVerticalSpeed(force, time, startHeight);
 		for (int i = 0; i < count; i++)
 		{
 			float t = step * i;
-			float height = startheight + GetBallisticPosition(t, startVertivalSpeed, force);
+			float height = startHeight + GetBallisticPosition(t, startVerticalSpeed, force);
 			// Keeps the existing half-width from the right vertex.
 			float x = vertices[2 * i + 1].x;
 			vertices[2 * i] = new Vector3(-x, height, positionStep * i);
