@@ -64,7 +64,7 @@ namespace TwoWorldsProject
         static float lastUnloadTime = 0f;
         static float unloadTimeInterval;
 
-        public static void PreInit(bool _ignoreCache, string _bundleRootPath, string _locationsXmlFolder, string _locationsSoFolder, bool _useXml, bool _useWeb, bool _skipUA, bool _skipTU, float _uti)
+        public static void PreInit(bool _ignoreCache, string _bundleRootPath, string _locationsXmlFolder, string _locationsSoFolder, bool _useXml, bool _useWeb, bool _skipUnloadTextAssets, bool _skipTotalUnload, float _unloadTimeInterval)
         {
             isActive = true;
             useXml = _useXml;
@@ -82,13 +82,13 @@ namespace TwoWorldsProject
             isTaskActive = false;
 
             lastUnloadTime = Time.time;
-            unloadTimeInterval = _uti;
+            unloadTimeInterval = _unloadTimeInterval;
 
             ignoreCache = _ignoreCache;
             bundleRootPath = _bundleRootPath;
             locationsFolder = useXml ? _locationsXmlFolder : _locationsSoFolder;
-            skipUnloadTextAssets = _skipUA;
-            skipTotalUnload = _skipTU;
+            skipUnloadTextAssets = _skipUnloadTextAssets;
+            skipTotalUnload = _skipTotalUnload;
 
             useWeb = _useWeb;
 
