@@ -13,7 +13,7 @@ namespace TwoWorldsProject
     public class TestModelTester : MonoBehaviour
     {
         public GameObject modelPrefab;
-        EntityManager managet;
+        EntityManager manager;
         Entity modelEntity;
 
         EntityArchetype monsterArchetype;
@@ -28,19 +28,19 @@ namespace TwoWorldsProject
 
         void Start()
         {
-            managet = World.DefaultGameObjectInjectionWorld.EntityManager;
+            manager = World.DefaultGameObjectInjectionWorld.EntityManager;
             modelEntity = GameObjectConversionUtility.ConvertGameObjectHierarchy(modelPrefab, GameObjectConversionSettings.FromWorld(World.DefaultGameObjectInjectionWorld, null));
             // The converted entity works as a prefab; one copy is spawned to be driven by the
             // queries below.
-            managet.Instantiate(modelEntity);
+            manager.Instantiate(modelEntity);
 
             ComponentType[] types = new ComponentType[] { typeof(MonsterAtackAnimatorComponent) };
 
             // The archetype is created but not used in this class.
-            monsterArchetype = managet.CreateArchetype(types);
-            monsterGroup = managet.CreateEntityQuery(types);
-            monsterMaterialGroup = managet.CreateEntityQuery(typeof(DissolveComponent));
-            playerRootGroup = managet.CreateEntityQuery(typeof(PlayerModelAnimatorComponent), typeof(CurrentSpeedComponent));
+            monsterArchetype = manager.CreateArchetype(types);
+            monsterGroup = manager.CreateEntityQuery(types);
+            monsterMaterialGroup = manager.CreateEntityQuery(typeof(DissolveComponent));
+            playerRootGroup = manager.CreateEntityQuery(typeof(PlayerModelAnimatorComponent), typeof(CurrentSpeedComponent));
 
             monsterMaterialStatus = true;
         }
@@ -52,10 +52,10 @@ namespace TwoWorldsProject
                 NativeArray<Entity> entities = monsterGroup.ToEntityArray(Unity.Collections.Allocator.Persistent);
                 for(int i = 0; i < entities.Length; i++)
                 {
-                    MonsterAtackAnimatorComponent c = managet.GetComponentData<MonsterAtackAnimatorComponent>(entities[i]);
+                    MonsterAtackAnimatorComponent c = manager.GetComponentData<MonsterAtackAnimatorComponent>(entities[i]);
                     // Only isActive and startTime change; every other field is copied from the
                     // current value, because the struct is fully replaced.
-                    managet.SetComponentData<MonsterAtackAnimatorComponent>(entities[i], new MonsterAtackAnimatorComponent()
+                    manager.SetComponentData<MonsterAtackAnimatorComponent>(entities[i], new MonsterAtackAnimatorComponent()
                     {
                         isActive = true,
                         startTime = Time.time,
@@ -77,14 +77,14 @@ namespace TwoWorldsProject
                     Debug.Log("start disolving for objects " + entities.Length);
                     for(int i = 0; i < entities.Length; i++)
                     {
-                        RenderMesh mesh = managet.GetSharedComponentData<RenderMesh>(entities[i]);
+                        RenderMesh mesh = manager.GetSharedComponentData<RenderMesh>(entities[i]);
                         // Each entity gets its own material copy, so their dissolve levels do not
                         // share state.
                         Material mat = new Material(monsterDessolveMaterial);
                         mat.SetFloat("_DissLevel", 0f);
                         // Shadows are turned off in both states; the original castShadows is not
                         // kept.
-                        managet.SetSharedComponentData<RenderMesh>(entities[i], new RenderMesh()
+                        manager.SetSharedComponentData<RenderMesh>(entities[i], new RenderMesh()
                         {
                             castShadows = UnityEngine.Rendering.ShadowCastingMode.Off,
                             layer = mesh.layer,
@@ -93,7 +93,7 @@ namespace TwoWorldsProject
                             receiveShadows = mesh.receiveShadows,
                             subMesh = mesh.subMesh
                         });
-                        managet.SetComponentData<DissolveComponent>(entities[i], new DissolveComponent()
+                        manager.SetComponentData<DissolveComponent>(entities[i], new DissolveComponent()
                         {
                             dissolveDirection = true,
                             dissolveSpeed = 0.2f,
@@ -107,16 +107,16 @@ namespace TwoWorldsProject
                     NativeArray<Entity> entities = monsterMaterialGroup.ToEntityArray(Unity.Collections.Allocator.Persistent);
                     for(int i = 0; i < entities.Length; i++)
                     {
-                        managet.SetComponentData<DissolveComponent>(entities[i], new DissolveComponent()
+                        manager.SetComponentData<DissolveComponent>(entities[i], new DissolveComponent()
                         {
                             dissolveDirection = true,
                             dissolveSpeed = 1.0f,
                             isActive = false
                         });
-                        RenderMesh mesh = managet.GetSharedComponentData<RenderMesh>(entities[i]);
+                        RenderMesh mesh = manager.GetSharedComponentData<RenderMesh>(entities[i]);
                         // The entity's own dissolve copy is released along with it.
                         Destroy(mesh.material);
-                        managet.SetSharedComponentData<RenderMesh>(entities[i], new RenderMesh()
+                        manager.SetSharedComponentData<RenderMesh>(entities[i], new RenderMesh()
                         {
                             castShadows = UnityEngine.Rendering.ShadowCastingMode.Off,
                             layer = mesh.layer,
@@ -139,7 +139,7 @@ namespace TwoWorldsProject
                 NativeArray<Entity> entities = playerRootGroup.ToEntityArray(Unity.Collections.Allocator.Persistent);
                 for(int i = 0; i < entities.Length; i++)
                 {
-                    managet.SetComponentData<CurrentSpeedComponent>(entities[i], new CurrentSpeedComponent()
+                    manager.SetComponentData<CurrentSpeedComponent>(entities[i], new CurrentSpeedComponent()
                     {
                         maxSpeed = 1f,
                         xDirection = Input.GetAxisRaw("Horizontal") > 0.5f ? 1f : (Input.GetAxisRaw("Horizontal") < -0.5f ? -1f : 0f),
