@@ -576,7 +576,7 @@ namespace TwoWorldsProject
         }
 
         //загрузка и распознавание данных по навмешу
-        static IEnumerator LoadNavmeshData(string name, string link, string rootPath, bool _ignoreCache, AssetBundleManifest manifest, InitialLoaderDataClass loadedData)
+        static IEnumerator LoadNavmeshData(string name, string link, string rootPath, bool _ignoreCache, AssetBundleManifest manifest, InitialLoaderDataClass loaderData)
         {
             // A valid hash that leads to a bundle which fails to load is only logged and does not
             // set isFail, so the loader can go on with navmesh left null.
@@ -593,7 +593,7 @@ namespace TwoWorldsProject
 
                     OWEHelpers.Log("LoadNavmeshData");
 
-                    loadedData.navmesh = abr.asset as NavMeshData;
+                    loaderData.navmesh = abr.asset as NavMeshData;
 
                     if (!skipUnloadTextAssets)
                     {
@@ -611,7 +611,7 @@ namespace TwoWorldsProject
             }
             else
             {
-                loadedData.isFail = true;
+                loaderData.isFail = true;
                 OWEHelpers.Log("Navmesh data has invalid hash.", true);
             }
 
@@ -1393,7 +1393,7 @@ namespace TwoWorldsProject
             }
         }
 
-        static IEnumerator LoadAssetFromBundle(AssetBundle bundle, string link, string name, AssetType type, Dictionary<string, Mesh> loadedMeshes, Dictionary<string, Material> loadedMaterial)
+        static IEnumerator LoadAssetFromBundle(AssetBundle bundle, string link, string name, AssetType type, Dictionary<string, Mesh> loadedMeshes, Dictionary<string, Material> loadedMaterials)
         {
             if (bundle != null)
             {
@@ -1428,12 +1428,12 @@ namespace TwoWorldsProject
                 }
                 else if (type == AssetType.Material)
                 {
-                    if (!loadedMaterial.ContainsKey(link))
+                    if (!loadedMaterials.ContainsKey(link))
                     {
                         Material newM = loader.asset as Material;
                         if (newM != null)
                         {
-                            loadedMaterial.Add(link, newM);
+                            loadedMaterials.Add(link, newM);
                         }
                         else
                         {
