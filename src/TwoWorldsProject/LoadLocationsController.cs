@@ -837,9 +837,9 @@ namespace TwoWorldsProject
             {
                 IntIntBool data = emitedLocations[i];
 
-                int intU = Mathf.Abs(u - data.intValue01);
-                int intV = Mathf.Abs(v - data.intValue02);
-                int squareDist = intU * intU + intV * intV;
+                int offsetU = Mathf.Abs(u - data.intValue01);
+                int offsetV = Mathf.Abs(v - data.intValue02);
+                int squareDist = offsetU * offsetU + offsetV * offsetV;
 
                 // Distances are compared as squared chunk offsets. Example: an offset of (2, 1)
                 // gives 5 and beats (2, 0), which gives 4.
@@ -1414,10 +1414,10 @@ namespace TwoWorldsProject
                 {
                     if (!loadedMeshes.ContainsKey(link))
                     {
-                        Mesh newM = loader.asset as Mesh;
-                        if (newM != null)
+                        Mesh newMesh = loader.asset as Mesh;
+                        if (newMesh != null)
                         {
-                            loadedMeshes.Add(link, newM);
+                            loadedMeshes.Add(link, newMesh);
                         }
                         else
                         {
@@ -1430,10 +1430,10 @@ namespace TwoWorldsProject
                 {
                     if (!loadedMaterials.ContainsKey(link))
                     {
-                        Material newM = loader.asset as Material;
-                        if (newM != null)
+                        Material newMaterial = loader.asset as Material;
+                        if (newMaterial != null)
                         {
-                            loadedMaterials.Add(link, newM);
+                            loadedMaterials.Add(link, newMaterial);
                         }
                         else
                         {
