@@ -192,6 +192,5 @@ namespace MEC
 
 // Imported by the scripts, nothing used from them.
 namespace Mopsicus.Plugins { static class Unused { } }
-namespace Unity.Properties { static class Unused { } }
 namespace Unity.Profiling { static class Unused { } }
 namespace Unity.Collections.LowLevel.Unsafe { static class Unused { } }
