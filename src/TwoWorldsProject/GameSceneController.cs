@@ -429,7 +429,7 @@ public class GameSceneController : MonoBehaviour
 		// Rounds half away from zero to a location cell, e.g. x = -1.6 with size 1 gives u = -2.
 		int u 	= (int)(x / GameData.locationSize + (x < 0f ? -0.5f : 0.5f));
 		int v 	= (int)(z / GameData.locationSize + (z < 0f ? -0.5f : 0.5f));
-        StartCoroutine(WaitlLoadLocation(u, v));
+        StartCoroutine(WaitLoadLocation(u, v));
     }
 
     public void EmitBlockScreen()
@@ -483,7 +483,7 @@ public class GameSceneController : MonoBehaviour
     /// Polls once a frame until the location is emitted, then lifts the block screen; if the
     /// location never loads, this polling never ends.
     /// </summary>
-    IEnumerator<float> WaitlLoadLocation(int u, int v)
+    IEnumerator<float> WaitLoadLocation(int u, int v)
     {
         while(!LoadLocationsController.IsLocationEmited(u, v))
         {
