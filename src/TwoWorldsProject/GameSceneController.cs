@@ -370,13 +370,13 @@ public class GameSceneController : MonoBehaviour
 		readyToStart = true;
 		TryToStartGame ();
 	}
-	public void SayEmitMyPlayer(int id, float3 position, float coolDawn)
+	public void SayEmitMyPlayer(int id, float3 position, float coolDown)
 	{
 		emitMyPlayer = true;
 		GameData.myPosition = position;
 		GameData.myId = id;
 		// Fire cooldown is padded by 10%, e.g. 0.5 becomes 0.55.
-		GameData.myFireCoolDawn = coolDawn * 1.1f;
+		GameData.myFireCoolDawn = coolDown * 1.1f;
 		TryToStartGame ();
 	}
 	public void SayFinishInitLocations()
