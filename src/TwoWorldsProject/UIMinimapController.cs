@@ -49,7 +49,7 @@ namespace TwoWorldsProject
 		static GameObject playerPointPrefab;
 
 		//--------------------------------------------------------------------------------------------------------------
-		public static void Init (MonoBehaviour _monobeh, RectTransform _minimapRoot, int _minimapSize, int _minimapLocationSize, float _locationSize, Color _mapColor, bool _rnvt, GameObject _tpp, GameObject _mpp, GameObject _ppp)
+		public static void Init (MonoBehaviour _monobeh, RectTransform _minimapRoot, int _minimapSize, int _minimapLocationSize, float _locationSize, Color _mapColor, bool _removeNonvisibleTowers, GameObject _towerPointPrefab, GameObject _monsterPointPrefab, GameObject _playerPointPrefab)
 		{
 			// A null root leaves the minimap inactive, so later Add calls keep buffering instead
 			// of creating points.
@@ -62,7 +62,7 @@ namespace TwoWorldsProject
 				monsterEntities = new Dictionary<int, RectTransform> ();
 				playerEntities = new Dictionary<int, RectTransform> ();
 
-				removeNonvisibleTowers = _rnvt;
+				removeNonvisibleTowers = _removeNonvisibleTowers;
 
 				minimapRoot = _minimapRoot;
 
@@ -74,9 +74,9 @@ namespace TwoWorldsProject
 
 				locationToMinimapCoefficient = (float)minimapLocationSize / _locationSize;
 
-				towerPointPrefab = _tpp;
-				monsterPointPrefab = _mpp;
-				playerPointPrefab = _ppp;
+				towerPointPrefab = _towerPointPrefab;
+				monsterPointPrefab = _monsterPointPrefab;
+				playerPointPrefab = _playerPointPrefab;
 
 				isActive = true;
 
