@@ -58,7 +58,7 @@ namespace TwoWorldsProject
             go.transform.SetParent(root.transform);
             go.SetActive(false);
             tfm.Add(go.transform);
-            ParticlesController pc = go.GetComponent<ParticlesController>(); ;
+            ParticlesController pc = go.GetComponent<ParticlesController>();
             // The controller receives the pool and its index so it can report back through
             // FinishEfect when it stops.
             pc.Init(this, index);
