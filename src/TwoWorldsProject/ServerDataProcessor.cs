@@ -32,7 +32,7 @@ namespace TwoWorldsProject
         private static string key_client_isMove = "im";
         private static string key_client_modelIndex = "mi";
         private static string key_client_angle = "a";
-        private static string key_client_fireCoolDawn = "cd";
+        private static string key_client_fireCoolDown = "cd";
 
         private static string key_person_life = "l";
         private static string key_person_maxLife = "ml";
@@ -108,7 +108,7 @@ namespace TwoWorldsProject
         private static Entity targetEntity;
         private static Entity targetPathEntity;
         private static Mesh pathMesh;
-        private static bool setTraget;
+        private static bool setTarget;
         private static Entity targetType01Entity;
         private static Entity targetType02Entity;
         private static bool isTargetPrefabInit = false;
@@ -304,7 +304,7 @@ namespace TwoWorldsProject
                              typeof(Unity.Transforms.LocalToWorld)
                 };
 
-                ComponentType[] bulletMoveBallisticParComponents = new ComponentType[]
+                ComponentType[] bulletMoveBallisticPartComponents = new ComponentType[]
                 {
                              typeof(BulletTagComponent),
                              typeof(IdBulletComponent),
@@ -322,13 +322,13 @@ namespace TwoWorldsProject
                 bulletRootPartArchetype = manager.CreateArchetype(bulletRootPartComponents);
                 bulletStaticPartArchetype = manager.CreateArchetype(bulletStaticPartComponents);
                 bulletMovePartArchetype = manager.CreateArchetype(bulletMovePartComponents);
-                bulletMoveBallisticPartArchetype = manager.CreateArchetype(bulletMoveBallisticParComponents);
+                bulletMoveBallisticPartArchetype = manager.CreateArchetype(bulletMoveBallisticPartComponents);
 
                 //queries
                 bulletRootGroup = manager.CreateEntityQuery(bulletRootPartComponents);
                 bulletStaticGroup = manager.CreateEntityQuery(bulletStaticPartComponents);
                 bulletMoveGroup = manager.CreateEntityQuery(bulletMovePartComponents);
-                bulletMoveBallisticGroup = manager.CreateEntityQuery(bulletMoveBallisticParComponents);
+                bulletMoveBallisticGroup = manager.CreateEntityQuery(bulletMoveBallisticPartComponents);
 
                 // This matches prefab children that carry NonUniformScale. Root, move and
                 // ballistic parts lack it, so they are not destroyed twice here.
@@ -901,7 +901,7 @@ namespace TwoWorldsProject
 
             ShooterComponent shooter = new ShooterComponent
             {
-                fireColDawn = ReadFloat(user, key_client_fireCoolDawn)
+                fireColDawn = ReadFloat(user, key_client_fireCoolDown)
             };
 
             //PLAYER ROOT
@@ -960,7 +960,7 @@ namespace TwoWorldsProject
                     specialLook = new float3()
                 };
 
-                SpeedComponent speedCompnent = new SpeedComponent
+                SpeedComponent speedComponent = new SpeedComponent
                 {
                     speed = ReadFloat(user, key_speed),
                     acceleration = GameData.acceleration,
@@ -1000,7 +1000,7 @@ namespace TwoWorldsProject
                         manager.SetComponentData(e, translation);
                     }
 
-                    manager.SetComponentData(e, speedCompnent);
+                    manager.SetComponentData(e, speedComponent);
                 }
 
                 if (manager.HasComponent<LookComponent>(lookEntity) && manager.HasComponent<RotateSpeedComponent>(lookEntity))
@@ -1075,7 +1075,7 @@ namespace TwoWorldsProject
                         {
                         });
 
-                        setTraget = true;
+                        setTarget = true;
                     }
                     else
                     if (myModelIndex == 1 && isTargetPrefabInit)
@@ -1099,7 +1099,7 @@ namespace TwoWorldsProject
                             });
                         }
 
-                        setTraget = true;
+                        setTarget = true;
                     }
                 }
             }
@@ -1110,22 +1110,22 @@ namespace TwoWorldsProject
                 // revived.
                 LifeComponent oldLife = manager.GetComponentData<LifeComponent>(e);
 
-                LifeComponent lifeCompoent = new LifeComponent
+                LifeComponent lifeComponent = new LifeComponent
                 {
                     isDead = ll <= 0,
                     life = ll,
                     maxLife = lml
                 };
 
-                SpeedComponent speedComponent = manager.GetComponentData<SpeedComponent>(e);
+                SpeedComponent oldSpeed = manager.GetComponentData<SpeedComponent>(e);
 
-                SpeedComponent speedCompnent = new SpeedComponent
+                SpeedComponent speedComponent = new SpeedComponent
                 {
                     speed = ReadFloat(user, key_speed),
-                    acceleration = speedComponent.acceleration,
-                    localSpeed = speedComponent.localSpeed,
-                    xDirection = speedComponent.xDirection,
-                    zDirection = speedComponent.zDirection
+                    acceleration = oldSpeed.acceleration,
+                    localSpeed = oldSpeed.localSpeed,
+                    xDirection = oldSpeed.xDirection,
+                    zDirection = oldSpeed.zDirection
                 };
 
                 float rotSpeed = playerId == GameData.myId ? GameData.myRotatonSpeed : GameData.rotatonSpeed;
@@ -1136,8 +1136,8 @@ namespace TwoWorldsProject
 
                 if (manager.HasComponent<LifeComponent>(e))
                 {
-                    manager.SetComponentData(e, lifeCompoent);
-                    manager.SetComponentData(e, speedCompnent);
+                    manager.SetComponentData(e, lifeComponent);
+                    manager.SetComponentData(e, speedComponent);
                 }
 
                 // The update path relies on PlayerRootToChildrensComponent filled by
@@ -1169,7 +1169,7 @@ namespace TwoWorldsProject
                 // the new server position instead of jumping.
                 ServeredItemPositionComponent newServeredItemPosition = new ServeredItemPositionComponent
                 {
-                    localPosition = oldLife.isDead && !lifeCompoent.isDead ? position : oldSPI.localPosition,
+                    localPosition = oldLife.isDead && !lifeComponent.isDead ? position : oldSPI.localPosition,
                     serverPosition = position,
                     interpolationCoefficient = oldSPI.interpolationCoefficient,
                     interpolationCoefficientLimit = oldSPI.interpolationCoefficientLimit,
@@ -1180,7 +1180,7 @@ namespace TwoWorldsProject
                     manager.SetComponentData(e, newServeredItemPosition);
 
                 //add effect
-                if (oldLife.isDead && !lifeCompoent.isDead)
+                if (oldLife.isDead && !lifeComponent.isDead)
                 {
                     GameData.ResurectPlayer(position, playerId == GameData.myId);
                     ResurectEffectDissolvePlayer(playerId);
@@ -1291,7 +1291,7 @@ namespace TwoWorldsProject
 
                 // Only model 1 moves its marker with the cursor. The model 0 marker is parented to
                 // the look entity, so it turns with the aim on its own.
-                if (setTraget && myModelIndex != 0)
+                if (setTarget && myModelIndex != 0)
                     if (myModelIndex == 1)
                     {
                         //create realTarget
@@ -1698,7 +1698,7 @@ namespace TwoWorldsProject
                 // usePlayer is false.
                 AddGeoToEntity(modelsArray: monsterEntitiesArray, index: 0, root: e, radius: radiusComponent.radius, playerId: default, monsterId: idMonsterComponent, usePlayer: false);
 
-                SpeedComponent speedCompnent = new SpeedComponent
+                SpeedComponent speedComponent = new SpeedComponent
                 {
                     speed = ReadFloat(item, key_speed),
                     acceleration = GameData.acceleration,
@@ -1714,7 +1714,7 @@ namespace TwoWorldsProject
                     interpolationCoefficientLimit = GameData.interpolationLimit
                 };
 
-                manager.SetComponentData(e, speedCompnent);
+                manager.SetComponentData(e, speedComponent);
                 manager.SetComponentData(e, newSPC);
 
                 manager.SetComponentData(e, new Translation
@@ -1724,7 +1724,7 @@ namespace TwoWorldsProject
 
                 //random angle
                 float roatLook = UnityEngine.Random.Range(0, Mathf.PI * 2f);
-                LookComponent lookcomponent = new LookComponent
+                LookComponent lookComponent = new LookComponent
                 {
                     angle = roatLook,
                     targetAngle = roatLook,
@@ -1732,19 +1732,19 @@ namespace TwoWorldsProject
                     specialLook = new float3()
                 };
 
-                manager.SetComponentData(e, lookcomponent);
+                manager.SetComponentData(e, lookComponent);
             }
             else
             {
                 SpeedComponent oldSpeed = manager.GetComponentData<SpeedComponent>(e);
-                SpeedComponent speedCompnent = new SpeedComponent
+                SpeedComponent speedComponent = new SpeedComponent
                 {
                     speed = ReadFloat(item, key_speed),
                     acceleration = oldSpeed.acceleration,
                     localSpeed = oldSpeed.localSpeed
                 };
 
-                manager.SetComponentData(e, speedCompnent);
+                manager.SetComponentData(e, speedComponent);
 
                 ServeredItemPositionComponent oldSPC = manager.GetComponentData<ServeredItemPositionComponent>(e);
                 ServeredItemPositionComponent newSPC = new ServeredItemPositionComponent
@@ -1930,14 +1930,14 @@ namespace TwoWorldsProject
                 });
 
                 SpeedComponent oldSpeed = manager.GetComponentData<SpeedComponent>(monsterEntities[i]);
-                SpeedComponent speedCompnent = new SpeedComponent
+                SpeedComponent speedComponent = new SpeedComponent
                 {
                     speed = speed,
                     acceleration = oldSpeed.acceleration,
                     localSpeed = oldSpeed.localSpeed
                 };
 
-                manager.SetComponentData(monsterEntities[i], speedCompnent);
+                manager.SetComponentData(monsterEntities[i], speedComponent);
 
                 ServeredItemPositionComponent oldSPC = manager.GetComponentData<ServeredItemPositionComponent>(monsterEntities[i]);
                 ServeredItemPositionComponent newSPC = new ServeredItemPositionComponent
