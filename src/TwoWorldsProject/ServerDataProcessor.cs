@@ -739,10 +739,10 @@ namespace TwoWorldsProject
                 // Geometry is scaled to half the radius. For example, radius 1 gives scale 0.5. A
                 // radius of 0, the default when the variable is missing, makes the model
                 // invisible.
-                float crScale = radius / 2f;
+                float scale = radius / 2f;
 
                 if (manager.HasComponent<Scale>(entity))
-                    manager.SetComponentData(entity, new Scale { Value = crScale });
+                    manager.SetComponentData(entity, new Scale { Value = scale });
 
                 //animator
                 if (manager.HasComponent<PlayerModelAnimatorComponent>(entity))
@@ -791,19 +791,19 @@ namespace TwoWorldsProject
                             int materialIndex = manager.GetComponentData<MaterialIndexComponent>(children[i]).index;
 
                             //material
-                            Material diss = new Material(unitDissolveMaterials[materialIndex]);
+                            Material dissolveMaterial = new Material(unitDissolveMaterials[materialIndex]);
                             // A new model starts fully dissolved (level 1), and the component
                             // below is set to the false direction with the effect active. This
                             // matches the revive path in ActionDissolveEffect, so new units fade
                             // in.
-                            diss.SetFloat("_DissLevel", 1);
+                            dissolveMaterial.SetFloat("_DissLevel", 1);
 
                             RenderMesh mesh = manager.GetSharedComponentData<RenderMesh>(children[i]);
                             manager.SetSharedComponentData(children[i], new RenderMesh
                             {
                                 castShadows = UnityEngine.Rendering.ShadowCastingMode.Off,
                                 layer = mesh.layer,
-                                material = diss,
+                                material = dissolveMaterial,
                                 mesh = mesh.mesh,
                                 receiveShadows = mesh.receiveShadows,
                                 subMesh = mesh.subMesh
@@ -867,16 +867,16 @@ namespace TwoWorldsProject
 
             // Missing life and max life read as 0, which marks the player dead. A user variable
             // set without the life key arrives as dead.
-            int ll = ReadInt(user, key_person_life);
-            int lml = ReadInt(user, key_person_maxLife);
+            int life = ReadInt(user, key_person_life);
+            int maxLife = ReadInt(user, key_person_maxLife);
             // Both flags take the server value here. Local input changes only isLocalMove
             // afterwards.
-            bool im = ReadBool(user, key_client_isMove);
+            bool isMove = ReadBool(user, key_client_isMove);
             StateComponent statusData = new StateComponent
             {
-                isMove = im,
-                isLocalMove = im,
-                isDead = ll <= 0,
+                isMove = isMove,
+                isLocalMove = isMove,
+                isDead = life <= 0,
                 isActive = true
             };
 
@@ -885,11 +885,11 @@ namespace TwoWorldsProject
                 radius = ReadFloat(key: key_person_radius, user: user)
             };
 
-            int mi = ReadInt(user, key_client_modelIndex);
+            int modelIndex = ReadInt(user, key_client_modelIndex);
 
             PlayerModelComponent model = new PlayerModelComponent
             {
-                modelIndex = mi
+                modelIndex = modelIndex
             };
 
             float angle = ReadFloat(user, key_client_angle);
@@ -939,7 +939,7 @@ namespace TwoWorldsProject
             {
                 //CHILDREN
                 //look
-                Entity lookEntity = AddGeoToEntity(modelsArray: unitEntitiesArray, index: mi, root: e, radius: radiusComponent.radius, playerId: idPlayerData, monsterId: default, usePlayer: true);
+                Entity lookEntity = AddGeoToEntity(modelsArray: unitEntitiesArray, index: modelIndex, root: e, radius: radiusComponent.radius, playerId: idPlayerData, monsterId: default, usePlayer: true);
 
                 //add data to look entity
                 if (manager.HasComponent<PlayerTagComponent>(lookEntity))
@@ -947,9 +947,9 @@ namespace TwoWorldsProject
 
                 LifeComponent lifeComponent = new LifeComponent
                 {
-                    isDead = ll <= 0,
-                    life = ll,
-                    maxLife = lml
+                    isDead = life <= 0,
+                    life = life,
+                    maxLife = maxLife
                 };
 
                 lookComponent = new LookComponent
@@ -970,7 +970,7 @@ namespace TwoWorldsProject
                 // The own player and other players use different rotation speeds. This is picked
                 // again on every update.
                 float rotSpeed = playerId == GameData.myId ? GameData.myRotatonSpeed : GameData.rotatonSpeed;
-                RotateSpeedComponent rsc = new RotateSpeedComponent
+                RotateSpeedComponent rotateSpeedComponent = new RotateSpeedComponent
                 {
                     rotationSpeed = rotSpeed
                 };
@@ -1006,7 +1006,7 @@ namespace TwoWorldsProject
                 if (manager.HasComponent<LookComponent>(lookEntity) && manager.HasComponent<RotateSpeedComponent>(lookEntity))
                 {
                     manager.SetComponentData(lookEntity, lookComponent);
-                    manager.SetComponentData(lookEntity, rsc);
+                    manager.SetComponentData(lookEntity, rotateSpeedComponent);
                 }
 
                 //input
@@ -1112,9 +1112,9 @@ namespace TwoWorldsProject
 
                 LifeComponent lifeComponent = new LifeComponent
                 {
-                    isDead = ll <= 0,
-                    life = ll,
-                    maxLife = lml
+                    isDead = life <= 0,
+                    life = life,
+                    maxLife = maxLife
                 };
 
                 SpeedComponent oldSpeed = manager.GetComponentData<SpeedComponent>(e);
@@ -1129,7 +1129,7 @@ namespace TwoWorldsProject
                 };
 
                 float rotSpeed = playerId == GameData.myId ? GameData.myRotatonSpeed : GameData.rotatonSpeed;
-                RotateSpeedComponent rsc = new RotateSpeedComponent
+                RotateSpeedComponent rotateSpeedComponent = new RotateSpeedComponent
                 {
                     rotationSpeed = rotSpeed
                 };
@@ -1143,22 +1143,22 @@ namespace TwoWorldsProject
                 // The update path relies on PlayerRootToChildrensComponent filled by
                 // AddGeoToEntity. When the geometry was not added, lookEntity is Entity.Null here.
                 Entity lookEntity = manager.GetComponentData<PlayerRootToChildrensComponent>(e).lookEntity;
-                LookComponent loook = manager.GetComponentData<LookComponent>(lookEntity);
+                LookComponent oldLook = manager.GetComponentData<LookComponent>(lookEntity);
 
                 // Only targetAngle changes. The current angle is kept so the look system turns the
                 // model smoothly instead of snapping.
                 lookComponent = new LookComponent
                 {
-                    angle = loook.angle,
+                    angle = oldLook.angle,
                     targetAngle = angle,
-                    useSpecialLook = loook.useSpecialLook,
-                    specialLook = loook.specialLook
+                    useSpecialLook = oldLook.useSpecialLook,
+                    specialLook = oldLook.specialLook
                 };
 
                 if (manager.HasComponent<LookComponent>(lookEntity))
                 {
                     manager.SetComponentData(lookEntity, lookComponent);
-                    manager.SetComponentData(lookEntity, rsc);
+                    manager.SetComponentData(lookEntity, rotateSpeedComponent);
                 }
 
                 //data update
@@ -1192,7 +1192,7 @@ namespace TwoWorldsProject
             // Names are stored both in the player list and in the board at index 0 on every
             // update, not only on creation.
             GameData.UpdateName(0, playerId, name);
-            GameData.UpdatePlayerData(playerId, radiusComponent.radius, ll, lml);
+            GameData.UpdatePlayerData(playerId, radiusComponent.radius, life, maxLife);
 
             return position;
         }
@@ -1362,14 +1362,14 @@ namespace TwoWorldsProject
             for (int i = 0; i < playerEntities.Length; i++)
             {
                 Entity lookEntity = manager.GetComponentData<PlayerRootToChildrensComponent>(playerEntities[i]).lookEntity;
-                LookComponent looook = manager.GetComponentData<LookComponent>(lookEntity);
+                LookComponent look = manager.GetComponentData<LookComponent>(lookEntity);
 
                 manager.SetComponentData(lookEntity, new LookComponent
                 {
-                    angle = looook.angle,
+                    angle = look.angle,
                     targetAngle = angle,
-                    useSpecialLook = looook.useSpecialLook,
-                    specialLook = looook.specialLook
+                    useSpecialLook = look.useSpecialLook,
+                    specialLook = look.specialLook
                 });
             }
 
@@ -1444,15 +1444,15 @@ namespace TwoWorldsProject
                 });
 
                 //speed
-                SpeedComponent s = manager.GetComponentData<SpeedComponent>(playerEntities[i]);
+                SpeedComponent oldSpeed = manager.GetComponentData<SpeedComponent>(playerEntities[i]);
 
                 manager.SetComponentData(playerEntities[i], new SpeedComponent
                 {
-                    acceleration = s.acceleration,
+                    acceleration = oldSpeed.acceleration,
                     speed = speed,
-                    localSpeed = s.localSpeed,
-                    xDirection = s.xDirection,
-                    zDirection = s.zDirection
+                    localSpeed = oldSpeed.localSpeed,
+                    xDirection = oldSpeed.xDirection,
+                    zDirection = oldSpeed.zDirection
                 });
 
                 //position
@@ -1481,15 +1481,15 @@ namespace TwoWorldsProject
                 //angle
                 //child
                 Entity lookEntity = manager.GetComponentData<PlayerRootToChildrensComponent>(playerEntities[i]).lookEntity;
-                LookComponent looook = manager.GetComponentData<LookComponent>(lookEntity);
+                LookComponent look = manager.GetComponentData<LookComponent>(lookEntity);
 
 
                 manager.SetComponentData(lookEntity, new LookComponent
                 {
-                    angle = looook.angle,
+                    angle = look.angle,
                     targetAngle = angle,
-                    useSpecialLook = looook.useSpecialLook,
-                    specialLook = looook.specialLook
+                    useSpecialLook = look.useSpecialLook,
+                    specialLook = look.specialLook
                 });
 
                 //is move - root
@@ -1623,19 +1623,19 @@ namespace TwoWorldsProject
                 damageRadius = ReadFloat(item, key_monster_damageRadius),
             };
 
-            int l = ReadInt(item, key_person_life);
+            int life = ReadInt(item, key_person_life);
             LifeComponent lifeComponent = new LifeComponent
             {
-                isDead = l <= 0,
-                life = l,
+                isDead = life <= 0,
+                life = life,
                 maxLife = ReadInt(item, key_person_maxLife)
             };
 
-            int st = ReadInt(item, key_state);
+            int state = ReadInt(item, key_state);
             StateComponent status = new StateComponent
             {
-                state = st,
-                isMove = st != 0,
+                state = state,
+                isMove = state != 0,
                 isDead = lifeComponent.isDead,
                 isActive = true
             };
@@ -1723,11 +1723,11 @@ namespace TwoWorldsProject
                 });
 
                 //random angle
-                float roatLook = UnityEngine.Random.Range(0, Mathf.PI * 2f);
+                float lookAngle = UnityEngine.Random.Range(0, Mathf.PI * 2f);
                 LookComponent lookComponent = new LookComponent
                 {
-                    angle = roatLook,
-                    targetAngle = roatLook,
+                    angle = lookAngle,
+                    targetAngle = lookAngle,
                     useSpecialLook = false,
                     specialLook = new float3()
                 };
@@ -1760,7 +1760,7 @@ namespace TwoWorldsProject
             }
 
             GameData.AddMonsterName(serverId, name);
-            GameData.UpdateMonsterData(serverId, radiusComponent.radius, l);
+            GameData.UpdateMonsterData(serverId, radiusComponent.radius, life);
 
             return position;
         }
@@ -2012,7 +2012,7 @@ namespace TwoWorldsProject
             float itemRadius,
             float3 itemTarget,
             float3 startPosition,
-            bool useSL)
+            bool useSpecialLook)
         {
             // Bullets always use kind 1. Collectables use kind 3.
             int kind = 1; //const
@@ -2077,7 +2077,7 @@ namespace TwoWorldsProject
             {
                 angle = angle,
                 targetAngle = angle,
-                useSpecialLook = useSL,
+                useSpecialLook = useSpecialLook,
                 specialLook = normalizedDir
             };
 
@@ -2176,14 +2176,14 @@ namespace TwoWorldsProject
             if (itemType == 2)
             {
                 //length (target - start)/(speed)
-                IntIntBool ii = GameData.LinkBulletGOEffect(itemType, startPosition, math.length(itemTarget - startPosition)/itemSpeed);
+                IntIntBool effectLink = GameData.LinkBulletGOEffect(itemType, startPosition, math.length(itemTarget - startPosition)/itemSpeed);
 
                 //delayed go
                 manager.SetComponentData(moveEntity, new BulletChildGOComponent
                 {
-                    isActive = ii.boolValue,
-                    effectInstanceIndex = ii.intValue02,
-                    effectPoolIndex = ii.intValue01
+                    isActive = effectLink.boolValue,
+                    effectInstanceIndex = effectLink.intValue02,
+                    effectPoolIndex = effectLink.intValue01
                 });
             }
 
@@ -2297,7 +2297,7 @@ namespace TwoWorldsProject
                             itemRadius: damageRadius,
                             itemTarget: target,
                             startPosition: startPos,
-                            useSL: useSpecialLook
+                            useSpecialLook: useSpecialLook
                             );
                     }
 
@@ -2329,7 +2329,7 @@ namespace TwoWorldsProject
                         itemRadius: ReadFloat(item, key_person_radius),
                         itemTarget: new float3(ReadFloat(item, key_targetLocation_x), 0, ReadFloat(item, key_targetLocation_y)),
                         startPosition: new float3(ReadFloat(item, key_location_position_x), 0, ReadFloat(item, key_location_position_y)),
-                        useSL: false);
+                        useSpecialLook: false);
 
                 bulletEntities.Dispose();
             }
@@ -2344,14 +2344,14 @@ namespace TwoWorldsProject
                 NativeArray<Entity> playerEntities = playerRootGroup.ToEntityArray(Allocator.Persistent);
                 for (int i = 0; i < playerEntities.Length; i++)
                 {
-                    Entity fe = manager.Instantiate(type == 0 ? flash0Entity : flash1Entity);
+                    Entity flashEntity = manager.Instantiate(type == 0 ? flash0Entity : flash1Entity);
 
                     // The flash instance gets a Scale component before its animator data is set.
-                    manager.AddComponent(fe, typeof(Scale));
+                    manager.AddComponent(flashEntity, typeof(Scale));
 
                     // Flash type 0 lives 0.2 seconds with its middle at 0.06. Type 1 lives 0.3
                     // seconds with its middle at 0.12.
-                    manager.SetComponentData(fe, new BulletFlashComponent
+                    manager.SetComponentData(flashEntity, new BulletFlashComponent
                     {
                         liveTime = type == 0 ? 0.2f : 0.3f,
                         middleTime = type == 0 ? 0.06f : 0.12f,
@@ -2359,12 +2359,12 @@ namespace TwoWorldsProject
                         limitScale = UnityEngine.Random.Range(0.85f, 1.15f) * (type == 0 ? GameData.flash0Scale : GameData.flash1Scale)
                     });
 
-                    manager.SetComponentData(fe, new Translation { Value = shift });
+                    manager.SetComponentData(flashEntity, new Translation { Value = shift });
 
                     // One flash is created per root copy of the host, each attached to that copy's
                     // look entity, so it turns with the aim. Types other than 0 and 1 create
                     // nothing.
-                    manager.SetComponentData(fe, new Parent { Value = manager.GetComponentData<PlayerRootToChildrensComponent>(playerEntities[i]).lookEntity });
+                    manager.SetComponentData(flashEntity, new Parent { Value = manager.GetComponentData<PlayerRootToChildrensComponent>(playerEntities[i]).lookEntity });
                 }
 
                 playerEntities.Dispose();
@@ -2407,11 +2407,11 @@ namespace TwoWorldsProject
             if (visibleEnd)
                 if (bulletEntities.Length > 0)
                 {
-                    ServeredItemComponent componentSIC = manager.GetComponentData<ServeredItemComponent>(bulletEntities[0]);
+                    ServeredItemComponent itemComponent = manager.GetComponentData<ServeredItemComponent>(bulletEntities[0]);
                     ServeredItemPositionComponent spi = manager.GetComponentData<ServeredItemPositionComponent>(bulletEntities[0]);
-                    BulletChildGOComponent bcgo = manager.GetComponentData<BulletChildGOComponent>(bulletEntities[0]);
+                    BulletChildGOComponent childGO = manager.GetComponentData<BulletChildGOComponent>(bulletEntities[0]);
 
-                    GameData.DestroyBullet(bulletId, componentSIC.type, spi.localPosition, bcgo.isActive, bcgo.effectPoolIndex, bcgo.effectInstanceIndex);
+                    GameData.DestroyBullet(bulletId, itemComponent.type, spi.localPosition, childGO.isActive, childGO.effectPoolIndex, childGO.effectInstanceIndex);
                 }
             manager.DestroyEntity(bulletEntities);
             bulletEntities.Dispose();
