@@ -975,7 +975,7 @@ namespace TwoWorldsProject
                     rotationSpeed = rotSpeed
                 };
 
-                ServeredItemPositionComponent sipc = new ServeredItemPositionComponent
+                ServeredItemPositionComponent itemPosition = new ServeredItemPositionComponent
                 {
                     localPosition = position,
                     serverPosition = position,
@@ -995,7 +995,7 @@ namespace TwoWorldsProject
                     {
                         manager.SetComponentData(e, lifeComponent);
 
-                        manager.SetComponentData(e, sipc);
+                        manager.SetComponentData(e, itemPosition);
 
                         manager.SetComponentData(e, translation);
                     }
@@ -1015,7 +1015,7 @@ namespace TwoWorldsProject
                 // Only the own user gets the emit call, the location component and the aim marker.
                 if (NetworkController.network.IsUserMine(user))
                 {
-                    game.SayEmitMyPlayer(user.Id, sipc.serverPosition, shooter.fireColDawn);
+                    game.SayEmitMyPlayer(user.Id, itemPosition.serverPosition, shooter.fireColDawn);
 
                     // int.MinValue marks that no cell has been recorded yet.
                     PlayerLocationComponent location = new PlayerLocationComponent
@@ -1095,7 +1095,7 @@ namespace TwoWorldsProject
                         {
                             manager.SetComponentData(targetEntity, new Translation
                             {
-                                Value = sipc.serverPosition + new float3(0, GameData.groundDeltaShift, 0)
+                                Value = itemPosition.serverPosition + new float3(0, GameData.groundDeltaShift, 0)
                             });
                         }
 
@@ -1162,22 +1162,22 @@ namespace TwoWorldsProject
                 }
 
                 //data update
-                ServeredItemPositionComponent oldSPI = manager.GetComponentData<ServeredItemPositionComponent>(e);
+                ServeredItemPositionComponent oldItemPosition = manager.GetComponentData<ServeredItemPositionComponent>(e);
 
                 // A player who was dead and is now alive snaps straight to the server position.
                 // Otherwise the old local position is kept, so interpolation keeps sliding toward
                 // the new server position instead of jumping.
-                ServeredItemPositionComponent newServeredItemPosition = new ServeredItemPositionComponent
+                ServeredItemPositionComponent newItemPosition = new ServeredItemPositionComponent
                 {
-                    localPosition = oldLife.isDead && !lifeComponent.isDead ? position : oldSPI.localPosition,
+                    localPosition = oldLife.isDead && !lifeComponent.isDead ? position : oldItemPosition.localPosition,
                     serverPosition = position,
-                    interpolationCoefficient = oldSPI.interpolationCoefficient,
-                    interpolationCoefficientLimit = oldSPI.interpolationCoefficientLimit,
-                    interpolationCoefficientSpeed = oldSPI.interpolationCoefficientSpeed
+                    interpolationCoefficient = oldItemPosition.interpolationCoefficient,
+                    interpolationCoefficientLimit = oldItemPosition.interpolationCoefficientLimit,
+                    interpolationCoefficientSpeed = oldItemPosition.interpolationCoefficientSpeed
                 };
 
                 if (manager.HasComponent<ServeredItemPositionComponent>(e))
-                    manager.SetComponentData(e, newServeredItemPosition);
+                    manager.SetComponentData(e, newItemPosition);
 
                 //add effect
                 if (oldLife.isDead && !lifeComponent.isDead)
@@ -1407,7 +1407,7 @@ namespace TwoWorldsProject
             if (manager.GetComponentData<LifeComponent>(entity).isDead == false & isDead == true)
             {
                 //die effect
-                ServeredItemPositionComponent spi = manager.GetComponentData<ServeredItemPositionComponent>(entity);
+                ServeredItemPositionComponent itemPosition = manager.GetComponentData<ServeredItemPositionComponent>(entity);
 
                 // The geometry children carry the player id as a shared component, set in
                 // AddGeoToEntity. That lets this filter find every mesh part of this player
@@ -1420,7 +1420,7 @@ namespace TwoWorldsProject
                 }
                 playerGeoEntities.Dispose();
 
-                GameData.PlayerDead(playerId, spi.localPosition, spi.serverPosition);
+                GameData.PlayerDead(playerId, itemPosition.localPosition, itemPosition.serverPosition);
             }
         }
 
@@ -1456,21 +1456,21 @@ namespace TwoWorldsProject
                 });
 
                 //position
-                ServeredItemPositionComponent spShiftData = manager.GetComponentData<ServeredItemPositionComponent>(playerEntities[i]);
+                ServeredItemPositionComponent oldItemPosition = manager.GetComponentData<ServeredItemPositionComponent>(playerEntities[i]);
 
                 // Same rule as the full update: after a revive the local position jumps to the
                 // server value; otherwise only the server target moves and interpolation catches
                 // up.
-                ServeredItemPositionComponent posShift = new ServeredItemPositionComponent
+                ServeredItemPositionComponent newItemPosition = new ServeredItemPositionComponent
                 {
-                    localPosition = oldLife.isDead && life > 0 ? position : spShiftData.localPosition,
+                    localPosition = oldLife.isDead && life > 0 ? position : oldItemPosition.localPosition,
                     serverPosition = position,
-                    interpolationCoefficient = spShiftData.interpolationCoefficient,
-                    interpolationCoefficientLimit = spShiftData.interpolationCoefficientLimit,
-                    interpolationCoefficientSpeed = spShiftData.interpolationCoefficientSpeed
+                    interpolationCoefficient = oldItemPosition.interpolationCoefficient,
+                    interpolationCoefficientLimit = oldItemPosition.interpolationCoefficientLimit,
+                    interpolationCoefficientSpeed = oldItemPosition.interpolationCoefficientSpeed
                 };
 
-                manager.SetComponentData(playerEntities[i], posShift);
+                manager.SetComponentData(playerEntities[i], newItemPosition);
 
                 //move
                 manager.SetComponentData(playerEntities[i], new PlayerMoveComponent
@@ -1705,7 +1705,7 @@ namespace TwoWorldsProject
                     localSpeed = 0
                 };
 
-                ServeredItemPositionComponent newSPC = new ServeredItemPositionComponent
+                ServeredItemPositionComponent itemPosition = new ServeredItemPositionComponent
                 {
                     localPosition = position,
                     serverPosition = position,
@@ -1715,7 +1715,7 @@ namespace TwoWorldsProject
                 };
 
                 manager.SetComponentData(e, speedComponent);
-                manager.SetComponentData(e, newSPC);
+                manager.SetComponentData(e, itemPosition);
 
                 manager.SetComponentData(e, new Translation
                 {
@@ -1746,17 +1746,17 @@ namespace TwoWorldsProject
 
                 manager.SetComponentData(e, speedComponent);
 
-                ServeredItemPositionComponent oldSPC = manager.GetComponentData<ServeredItemPositionComponent>(e);
-                ServeredItemPositionComponent newSPC = new ServeredItemPositionComponent
+                ServeredItemPositionComponent oldItemPosition = manager.GetComponentData<ServeredItemPositionComponent>(e);
+                ServeredItemPositionComponent newItemPosition = new ServeredItemPositionComponent
                 {
-                    localPosition = oldSPC.localPosition,
+                    localPosition = oldItemPosition.localPosition,
                     serverPosition = position,
-                    interpolationCoefficient = oldSPC.interpolationCoefficient,
-                    interpolationCoefficientSpeed = oldSPC.interpolationCoefficientSpeed,
-                    interpolationCoefficientLimit = oldSPC.interpolationCoefficientLimit
+                    interpolationCoefficient = oldItemPosition.interpolationCoefficient,
+                    interpolationCoefficientSpeed = oldItemPosition.interpolationCoefficientSpeed,
+                    interpolationCoefficientLimit = oldItemPosition.interpolationCoefficientLimit
                 };
 
-                manager.SetComponentData(e, newSPC);
+                manager.SetComponentData(e, newItemPosition);
             }
 
             GameData.AddMonsterName(serverId, name);
@@ -1939,17 +1939,17 @@ namespace TwoWorldsProject
 
                 manager.SetComponentData(monsterEntities[i], speedComponent);
 
-                ServeredItemPositionComponent oldSPC = manager.GetComponentData<ServeredItemPositionComponent>(monsterEntities[i]);
-                ServeredItemPositionComponent newSPC = new ServeredItemPositionComponent
+                ServeredItemPositionComponent oldItemPosition = manager.GetComponentData<ServeredItemPositionComponent>(monsterEntities[i]);
+                ServeredItemPositionComponent newItemPosition = new ServeredItemPositionComponent
                 {
-                    localPosition = oldSPC.localPosition,
+                    localPosition = oldItemPosition.localPosition,
                     serverPosition = position,
-                    interpolationCoefficient = oldSPC.interpolationCoefficient,
-                    interpolationCoefficientSpeed = oldSPC.interpolationCoefficientSpeed,
-                    interpolationCoefficientLimit = oldSPC.interpolationCoefficientLimit
+                    interpolationCoefficient = oldItemPosition.interpolationCoefficient,
+                    interpolationCoefficientSpeed = oldItemPosition.interpolationCoefficientSpeed,
+                    interpolationCoefficientLimit = oldItemPosition.interpolationCoefficientLimit
                 };
 
-                manager.SetComponentData(monsterEntities[i], newSPC);
+                manager.SetComponentData(monsterEntities[i], newItemPosition);
 
             }
 
@@ -2057,7 +2057,7 @@ namespace TwoWorldsProject
             // A player's bullet starts lifted by the shift's y and pushed forward along the shot
             // direction by the shift's z. For example, start (0,0,0), direction (1,0,0), y 1 and z
             // 0.5 give a local start of (0.5,1,0). The server position stays the unshifted start.
-            ServeredItemPositionComponent sipc = new ServeredItemPositionComponent
+            ServeredItemPositionComponent itemPosition = new ServeredItemPositionComponent
             {
                 interpolationCoefficient = 0.5f,
                 localPosition = startPosition +
@@ -2111,10 +2111,10 @@ namespace TwoWorldsProject
 
             manager.SetComponentData(moveEntity, itemComponent);
             manager.SetComponentData(moveEntity, speedComponent);
-            manager.SetComponentData(moveEntity, sipc);
+            manager.SetComponentData(moveEntity, itemPosition);
             manager.SetComponentData(moveEntity, targetComponent);
             manager.SetComponentData(moveEntity, lookComponent);
-            manager.SetComponentData(moveEntity, new Translation { Value = sipc.localPosition });
+            manager.SetComponentData(moveEntity, new Translation { Value = itemPosition.localPosition });
             manager.SetComponentData(moveEntity, new Rotation { Value = quaternion.LookRotation(normalizedDir, new float3(0, 1, 0)) });
             manager.SetComponentData(moveEntity, new Scale { Value = 1f });
 
@@ -2155,10 +2155,10 @@ namespace TwoWorldsProject
                     manager.AddSharedComponentData(ballisticEntity, idBulletComponent);//no visibleGroup here
                     manager.SetComponentData(ballisticEntity, new BulletBallisticComponent
                     {
-                        startHeight = GameData.rocketBulletStartHeight + sipc.localPosition.y,
+                        startHeight = GameData.rocketBulletStartHeight + itemPosition.localPosition.y,
                         horizontalSpeed = speedComponent.speed,
                         startTime = Time.time,
-                        startVerticalSpeed = Calculator.GetBallisticStartVerticalSpeed(GameData.groundForce, math.length(itemTarget - new float3(sipc.localPosition.x, 0, sipc.localPosition.z)) / speedComponent.speed, GameData.rocketBulletStartHeight + sipc.localPosition.y),
+                        startVerticalSpeed = Calculator.GetBallisticStartVerticalSpeed(GameData.groundForce, math.length(itemTarget - new float3(itemPosition.localPosition.x, 0, itemPosition.localPosition.z)) / speedComponent.speed, GameData.rocketBulletStartHeight + itemPosition.localPosition.y),
                     });
                     manager.SetComponentData(ballisticEntity, new Scale { Value = 1 });
                     manager.SetComponentData(ballisticEntity, new Parent { Value = moveEntity });
@@ -2408,10 +2408,10 @@ namespace TwoWorldsProject
                 if (bulletEntities.Length > 0)
                 {
                     ServeredItemComponent itemComponent = manager.GetComponentData<ServeredItemComponent>(bulletEntities[0]);
-                    ServeredItemPositionComponent spi = manager.GetComponentData<ServeredItemPositionComponent>(bulletEntities[0]);
+                    ServeredItemPositionComponent itemPosition = manager.GetComponentData<ServeredItemPositionComponent>(bulletEntities[0]);
                     BulletChildGOComponent childGO = manager.GetComponentData<BulletChildGOComponent>(bulletEntities[0]);
 
-                    GameData.DestroyBullet(bulletId, itemComponent.type, spi.localPosition, childGO.isActive, childGO.effectPoolIndex, childGO.effectInstanceIndex);
+                    GameData.DestroyBullet(bulletId, itemComponent.type, itemPosition.localPosition, childGO.isActive, childGO.effectPoolIndex, childGO.effectInstanceIndex);
                 }
             manager.DestroyEntity(bulletEntities);
             bulletEntities.Dispose();
@@ -2461,7 +2461,7 @@ namespace TwoWorldsProject
                 radius = radius,
             };
 
-            ServeredItemPositionComponent newSPC = new ServeredItemPositionComponent
+            ServeredItemPositionComponent itemPosition = new ServeredItemPositionComponent
             {
                 interpolationCoefficient = 0,
                 localPosition = position,
@@ -2493,7 +2493,7 @@ namespace TwoWorldsProject
             manager.SetComponentData(e, itemComponent);
             manager.SetComponentData(e, lifeComponent);
             manager.SetComponentData(e, radiusComponent);
-            manager.SetComponentData(e, newSPC);
+            manager.SetComponentData(e, itemPosition);
             manager.SetComponentData(e, towerBattleRadius);
 
             if (isNew)
@@ -2549,9 +2549,9 @@ namespace TwoWorldsProject
                 if (manager.GetComponentData<LifeComponent>(towerEntities[i]).isDead == false & isDead == true)
                 {
                     //die effect
-                    ServeredItemPositionComponent spi = manager.GetComponentData<ServeredItemPositionComponent>(towerEntities[i]);
+                    ServeredItemPositionComponent itemPosition = manager.GetComponentData<ServeredItemPositionComponent>(towerEntities[i]);
 
-                    GameData.TowerDead(towerId, spi.localPosition);
+                    GameData.TowerDead(towerId, itemPosition.localPosition);
 
                     RemoveVisualTower(towerId);
                 }
@@ -2744,7 +2744,7 @@ namespace TwoWorldsProject
                 radius = collectRadius
             };
 
-            ServeredItemPositionComponent startSIPC = new ServeredItemPositionComponent
+            ServeredItemPositionComponent itemPosition = new ServeredItemPositionComponent
             {
                 interpolationCoefficient = 0f,
                 interpolationCoefficientLimit = 0f,
@@ -2757,9 +2757,9 @@ namespace TwoWorldsProject
             manager.AddSharedComponentData(itemEntity, idComponent);
             manager.AddComponentData(itemEntity, itemComponent);
             manager.AddComponentData(itemEntity, radiusComponent);
-            manager.AddComponentData(itemEntity, startSIPC);
+            manager.AddComponentData(itemEntity, itemPosition);
 
-            manager.SetComponentData(itemEntity, new Translation { Value = startSIPC.localPosition });
+            manager.SetComponentData(itemEntity, new Translation { Value = itemPosition.localPosition });
             manager.SetComponentData(itemEntity, new Scale { Value = 1 });
             manager.SetComponentData(itemEntity, new Rotation { Value = quaternion.identity });
 
