@@ -122,9 +122,9 @@ namespace TwoWorldsProject
         private static Entity unit1Entity;
         private static Entity monsterEntity;
 
-        private static List<Entity> towerEntities;
+        private static List<Entity> towerPrefabEntities;
 
-        private static List<Entity> collectableEntities;
+        private static List<Entity> collectablePrefabEntities;
 
         private static Entity[] unitEntitiesArray;
         private static Entity[] monsterEntitiesArray;
@@ -393,12 +393,12 @@ namespace TwoWorldsProject
             //TOWERS
             if (initTowerEntiy)
             {
-                towerEntities = new List<Entity>();
+                towerPrefabEntities = new List<Entity>();
                 for (int i = 0; i < _towerPrefabs.Length; i++)
                 {
-                    towerEntities.Add(GameObjectConversionUtility.ConvertGameObjectHierarchy(_towerPrefabs[i], settings));
-                    manager.AddComponentData(towerEntities[i], new LocalToParent { });
-                    manager.AddComponentData(towerEntities[i], new Parent { });
+                    towerPrefabEntities.Add(GameObjectConversionUtility.ConvertGameObjectHierarchy(_towerPrefabs[i], settings));
+                    manager.AddComponentData(towerPrefabEntities[i], new LocalToParent { });
+                    manager.AddComponentData(towerPrefabEntities[i], new Parent { });
                 }
 
                 // Like the bullet visual query, NonUniformScale keeps the tower roots out of this
@@ -413,12 +413,12 @@ namespace TwoWorldsProject
             }
 
             //COLL
-            collectableEntities = new List<Entity>();
+            collectablePrefabEntities = new List<Entity>();
             for (int i = 0; i < _collectablePrefabs.Length; i++)
             {
-                collectableEntities.Add(GameObjectConversionUtility.ConvertGameObjectHierarchy(_collectablePrefabs[i], settings));
-                manager.AddComponentData(collectableEntities[i], new LocalToParent { });
-                manager.AddComponentData(collectableEntities[i], new Parent { });
+                collectablePrefabEntities.Add(GameObjectConversionUtility.ConvertGameObjectHierarchy(_collectablePrefabs[i], settings));
+                manager.AddComponentData(collectablePrefabEntities[i], new LocalToParent { });
+                manager.AddComponentData(collectablePrefabEntities[i], new Parent { });
             }
 
             collectableVisualGroup = manager.CreateEntityQuery(new ComponentType[]
@@ -2226,7 +2226,7 @@ namespace TwoWorldsProject
                 //get position
                 float3 startPos = new float3();
 
-                bool isMyFromPlayer = false;//smooth angle
+                bool hasStartPosition = false;//smooth angle
                 bool useSpecialLook = false;
 
                 // Host type 0 is a player, 1 a monster and 2 a delayed drop. A bullet is created
@@ -2244,7 +2244,7 @@ namespace TwoWorldsProject
                         // Player and monster shots start from the position cached in GameData, not
                         // from the entity. An unknown host therefore creates no bullet.
                         startPos = GameData.playerPositions[hostId];
-                        isMyFromPlayer = true;
+                        hasStartPosition = true;
                     }
                 }
                 else
@@ -2255,7 +2255,7 @@ namespace TwoWorldsProject
                     if (GameData.monsterPositions.ContainsKey(hostId))
                     {
                         startPos = GameData.monsterPositions[hostId];
-                        isMyFromPlayer = true;
+                        hasStartPosition = true;
                     }
                 }
                 else
@@ -2263,7 +2263,7 @@ namespace TwoWorldsProject
                 {
                     if (delay > 0)
                     {
-                        isMyFromPlayer = true;
+                        hasStartPosition = true;
                         useSpecialLook = true;
 
                         // The incoming speed is replaced, so the fall speed is the same for every
@@ -2278,7 +2278,7 @@ namespace TwoWorldsProject
                 }
 
                 //add bullet
-                if (isMyFromPlayer)
+                if (hasStartPosition)
                 {
                     bulletRootGroup.SetSharedComponentFilter(new IdBulletComponent { id = bulletId });
                     var bulletEntities = bulletRootGroup.ToEntityArray(Allocator.Persistent);
@@ -2571,15 +2571,15 @@ namespace TwoWorldsProject
         {
             IntIntBool result = new IntIntBool { boolValue = false };
             towerGroup.SetSharedComponentFilter(new IdTowerComponent { id = towerId });
-            var deadTowerEntities = towerGroup.ToEntityArray(Allocator.Persistent);
-            if (deadTowerEntities.Length > 0)
+            var towerEntities = towerGroup.ToEntityArray(Allocator.Persistent);
+            if (towerEntities.Length > 0)
             {
-                LifeComponent lifeComponent = manager.GetComponentData<LifeComponent>(deadTowerEntities[0]);
+                LifeComponent lifeComponent = manager.GetComponentData<LifeComponent>(towerEntities[0]);
                 result.boolValue = true;
                 result.intValue01 = lifeComponent.life;
                 result.intValue02 = lifeComponent.maxLife;
             }
-            deadTowerEntities.Dispose();
+            towerEntities.Dispose();
 
             return result;
         }
@@ -2602,7 +2602,7 @@ namespace TwoWorldsProject
         private static void EmitVisualTower(int towerId, int towerType, Entity parent)
         {
             // towerType must be a valid index into the converted tower prefabs.
-            Entity tower = manager.Instantiate(towerEntities[towerType]);
+            Entity tower = manager.Instantiate(towerPrefabEntities[towerType]);
 
             if (manager.HasComponent<LinkedEntityGroup>(tower))
             {
@@ -2764,9 +2764,9 @@ namespace TwoWorldsProject
             manager.SetComponentData(itemEntity, new Rotation { Value = quaternion.identity });
 
             //geo init
-            if (itemType < collectableEntities.Count)
+            if (itemType < collectablePrefabEntities.Count)
             {
-                Entity geoEntity = manager.Instantiate(collectableEntities[itemType]);
+                Entity geoEntity = manager.Instantiate(collectablePrefabEntities[itemType]);
                 if (manager.HasComponent<LinkedEntityGroup>(geoEntity))
                 {
                     var buffer = manager.GetBuffer<LinkedEntityGroup>(geoEntity);
