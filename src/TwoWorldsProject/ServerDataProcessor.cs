@@ -1772,9 +1772,7 @@ namespace TwoWorldsProject
             {
                 int monsterId = ReadInt(item, key_id);
 
-                Entity ee = manager.CreateEntity(monsterArchetype);
-
-                float3 pos = SetMonsterEntityData(ee, item, true);
+                float3 pos = SetMonsterEntityData(manager.CreateEntity(monsterArchetype), item, true);
 
                 //pos
                 GameData.CreateMonster(monsterId, pos);
@@ -1996,10 +1994,10 @@ namespace TwoWorldsProject
         //BLOCKER
         public static void CreateBlocker(float blockTime)
         {
-            Entity ee = manager.CreateEntity(blockerArchetype);
+            Entity blockerEntity = manager.CreateEntity(blockerArchetype);
             // The start time is taken from the moment of creation. Other systems compare it with
             // blockTime.
-            manager.SetComponentData(ee, new BlockerComponent { blockTime = blockTime, startTime = Time.time });
+            manager.SetComponentData(blockerEntity, new BlockerComponent { blockTime = blockTime, startTime = Time.time });
         }
 
         //BULLET
@@ -2593,9 +2591,7 @@ namespace TwoWorldsProject
                 // SetTowerEntityData reports to it by this id.
                 GameData.CreateTower(towerId);
 
-                Entity ee = manager.CreateEntity(towerArchetype);
-
-                SetTowerEntityData(ee, towerId, item, true);
+                SetTowerEntityData(manager.CreateEntity(towerArchetype), towerId, item, true);
             }
         }
 
