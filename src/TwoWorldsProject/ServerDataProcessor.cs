@@ -1356,7 +1356,7 @@ namespace TwoWorldsProject
             }
         }
 
-        public static void UpdatePlayerRotaion(int playerId, float angle)
+        public static void UpdatePlayerRotation(int playerId, float angle)
         {
             NativeArray<Entity> playerEntities = GetPlayerEntitiesById(playerId);
             for (int i = 0; i < playerEntities.Length; i++)
@@ -1841,7 +1841,7 @@ namespace TwoWorldsProject
             monsterEntities.Dispose();
         }
 
-        public static void UpdateMonsterRotaion(int monsterId, float angle)
+        public static void UpdateMonsterRotation(int monsterId, float angle)
         {
         }
 
@@ -2234,7 +2234,7 @@ namespace TwoWorldsProject
                 {
                     // The shooter is turned toward the shot before the bullet is spawned, so the
                     // muzzle flash and bullet line up with the aim.
-                    UpdatePlayerRotaion(hostId, hostAngle);
+                    UpdatePlayerRotation(hostId, hostAngle);
                     //client physics angle smooth
 
                     if (GameData.playerPositions.ContainsKey(hostId))
@@ -2248,7 +2248,7 @@ namespace TwoWorldsProject
                 else
                 if (hostType == 1)
                 {
-                    UpdateMonsterRotaion(hostId, hostAngle);
+                    UpdateMonsterRotation(hostId, hostAngle);
 
                     if (GameData.monsterPositions.ContainsKey(hostId))
                     {
