@@ -48,7 +48,7 @@ namespace TwoWorldsProject
 					{
 						// Direction true raises the level toward 1, false lowers it toward 0, at
 						// dissolveSpeed per second.
-						material.SetFloat("_DissLevel", level + ((float)Time.DeltaTime * diss.dissolveSpeed * (diss.dissolveDirection ? 1 : -1)));
+						material.SetFloat("_DissLevel", level + (Time.DeltaTime * diss.dissolveSpeed * (diss.dissolveDirection ? 1 : -1)));
 					}
 				}
 			}

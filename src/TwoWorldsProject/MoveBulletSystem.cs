@@ -35,7 +35,7 @@ namespace TwoWorldsProject
         {
             MoveBulletJob job = new MoveBulletJob()
             {
-                deltaTime = (float)Time.DeltaTime
+                deltaTime = Time.DeltaTime
             };
             return job.Schedule(this, inputDeps);
         }
