@@ -49,10 +49,9 @@ namespace TwoWorldsProject
 
         protected override JobHandle OnUpdate(JobHandle inputDeps)
         {
-            float time = UnityEngine.Time.time;
             MonsterAtackAnimatorJob job = new MonsterAtackAnimatorJob()
             {
-                time = time
+                time = UnityEngine.Time.time
             };
             return job.Schedule(this, inputDeps);
         }
