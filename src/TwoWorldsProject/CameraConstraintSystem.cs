@@ -15,12 +15,10 @@ namespace TwoWorldsProject
 		{
 			// The local player position is captured on the main thread and passed by value into
 			// the job.
-			JobHandle job = new SetCameraPositionJob() 
+			return new SetCameraPositionJob() 
 			{ 
 				position = GameData.myPosition
 			}.Schedule(this, inputDeps);
-
-			return job;
 		}
 
 		private struct SetCameraPositionJob : IJobForEach<Translation, CameraTagComponent>

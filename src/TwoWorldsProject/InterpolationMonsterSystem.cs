@@ -24,8 +24,7 @@ namespace TwoWorldsProject
 
 		protected override JobHandle OnUpdate(JobHandle inputDeps)
 		{
-			JobHandle job = new InterpolationMonsterJob().Schedule(this, inputDeps);
-			return job;
+			return new InterpolationMonsterJob().Schedule(this, inputDeps);
 		}
 	}
 }

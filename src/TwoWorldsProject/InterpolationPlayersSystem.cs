@@ -42,8 +42,7 @@ namespace TwoWorldsProject
         {
             InterpolationPlayersJob job = new InterpolationPlayersJob(
                 );
-            JobHandle jobHandle = job.Schedule(this, inputDeps);
-            return jobHandle;
+            return job.Schedule(this, inputDeps);
         }
     }
 }

@@ -33,8 +33,7 @@ namespace TwoWorldsProject
         {
             LocalServerPlayerControlJob job = new LocalServerPlayerControlJob(
                 );
-            JobHandle jobHandle = job.Schedule(this, inputDeps);
-            return jobHandle;
+            return job.Schedule(this, inputDeps);
         }
 
 

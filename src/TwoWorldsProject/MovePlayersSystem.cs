@@ -138,8 +138,7 @@ namespace TwoWorldsProject
             };
             // directionAccelerateSpeed of 3 makes steering change three times slower than the
             // local speed ramps.
-            JobHandle jobHandle = job.Schedule(this, inputDeps);
-            return jobHandle;
+            return job.Schedule(this, inputDeps);
         }
     }
 }

@@ -72,8 +72,7 @@ namespace TwoWorldsProject
             {
                 time = (float)Time.ElapsedTime
             };
-            JobHandle jobHandle = job.Schedule(this, inputDeps);
-            return jobHandle;
+            return job.Schedule(this, inputDeps);
         }
     }
 }

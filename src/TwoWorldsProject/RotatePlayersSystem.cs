@@ -37,8 +37,7 @@ namespace TwoWorldsProject
             {
                 deltaTime = Time.DeltaTime,
             };
-            JobHandle jobHandle = job.Schedule(this, inputDeps);
-            return jobHandle;
+            return job.Schedule(this, inputDeps);
         }
     }
 }

@@ -33,8 +33,7 @@ namespace TwoWorldsProject
             var job = new SetModelTransformJob { };
             // Chaining on inputDeps keeps the job ordered after earlier writers of these
             // components.
-            var handle = job.Schedule(this, inputDeps);
-            return handle;
+            return job.Schedule(this, inputDeps);
         }
     }
 }
