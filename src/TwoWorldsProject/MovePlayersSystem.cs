@@ -55,10 +55,10 @@ namespace TwoWorldsProject
                 {
                     // Eases the value back toward 0. It is zeroed when it was already within 0.01,
                     // lands within 0.01, or crosses zero, so it never oscillates around zero.
-                    float od = speed.xDirection;
+                    float previousDirection = speed.xDirection;
                     if (speed.xDirection < -0.01f) speed.xDirection += (deltaTime * speed.acceleration / (speed.speed * directionAccelerateSpeed));
                     else if (speed.xDirection > 0.01f) speed.xDirection -= (deltaTime * speed.acceleration / (speed.speed * directionAccelerateSpeed));
-                    if (math.abs(od) < 0.01f || math.abs(speed.xDirection) < 0.01f || (od * speed.xDirection < 0)) speed.xDirection = 0;
+                    if (math.abs(previousDirection) < 0.01f || math.abs(speed.xDirection) < 0.01f || (previousDirection * speed.xDirection < 0)) speed.xDirection = 0;
                 }
                 else
                 {
@@ -73,10 +73,10 @@ namespace TwoWorldsProject
                 }
                 else if (zDirection > -0.5f && zDirection < 0.5f)
                 {
-                    float od = speed.zDirection;
+                    float previousDirection = speed.zDirection;
                     if (speed.zDirection < -0.01f) speed.zDirection += (deltaTime * speed.acceleration / (speed.speed * directionAccelerateSpeed));
                     else if (speed.zDirection > 0.01f) speed.zDirection -= (deltaTime * speed.acceleration / (speed.speed *directionAccelerateSpeed));
-                    if (math.abs(od) < 0.01f || math.abs(speed.zDirection) < 0.01f || (od * speed.zDirection < 0)) speed.zDirection = 0;
+                    if (math.abs(previousDirection) < 0.01f || math.abs(speed.zDirection) < 0.01f || (previousDirection * speed.zDirection < 0)) speed.zDirection = 0;
                 }
                 else
                 {
