@@ -73,19 +73,19 @@ namespace TwoWorldsProject
                         position.localPosition = position.localPosition + (localDirection * speed.localSpeed * deltaTime);
 
                         //reaction
-                        float3 localDirectionCurrestion = GetDirection(state.state, target.targetType, target.targetId, target.targetPosition, position.localPosition);
+                        float3 localDirectionCorrection = GetDirection(state.state, target.targetType, target.targetId, target.targetPosition, position.localPosition);
 
                         // For a point target, a reversed direction after the step means the local
                         // position passed the point, so the monster stops by returning to state 0.
                         // Chasing an entity (state 2) never stops here.
-                        if (math.dot(serverDirection, localDirectionCurrestion) < 0 && state.state != 2)
+                        if (math.dot(serverDirection, localDirectionCorrection) < 0 && state.state != 2)
                         {
                             state.state = 0;
                         }
                         else
                         {
                             //look
-                            float angle = Calculator.DirectionToAngle(localDirectionCurrestion);
+                            float angle = Calculator.DirectionToAngle(localDirectionCorrection);
                             // The monster turns toward the corrected direction at the shared
                             // rotation speed rather than snapping to it.
                             look.angle = Calculator.GetNextAngle(deltaTime, look.angle, angle, GameData.rotatonSpeed);
