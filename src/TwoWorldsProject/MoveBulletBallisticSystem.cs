@@ -34,12 +34,12 @@ namespace TwoWorldsProject
                 float y1 = Calculator.GetBallisticPosition(currentTime - ballistic.startTime + timeDelta, ballistic.startVerticalSpeed, GameData.groundForce);
                 float xz = timeDelta * ballistic.horizontalSpeed;
                 // This is the length of the (xz, dy) step, so the look vector is unit length. For
-                // example, xz = 3 and dy = 4 give b = 5 and a vector of (0, 0.8, 0.6).
-                float b = math.sqrt(xz*xz + (y1 - y) * (y1 - y));
+                // example, xz = 3 and dy = 4 give stepLength = 5 and a vector of (0, 0.8, 0.6).
+                float stepLength = math.sqrt(xz*xz + (y1 - y) * (y1 - y));
                 // Only the height is set here. Horizontal travel is expected to come from a parent
                 // transform.
                 position.Value = new float3(0, y, 0);
-                orientation.Value = quaternion.LookRotation(new float3(0, (y1 - y) / b, xz / b), new float3(0, 1, 0));
+                orientation.Value = quaternion.LookRotation(new float3(0, (y1 - y) / stepLength, xz / stepLength), new float3(0, 1, 0));
             }
         }
 
