@@ -24,17 +24,17 @@ namespace TwoWorldsProject
 
 		protected override void OnUpdate()
 		{
-			NativeArray<Entity> array = group.ToEntityArray(Allocator.TempJob);
+			NativeArray<Entity> entities = group.ToEntityArray(Allocator.TempJob);
 
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < entities.Length; i++)
 			{
-				DissolveComponent diss = manager.GetComponentData<DissolveComponent>(array[i]);
+				DissolveComponent diss = manager.GetComponentData<DissolveComponent>(entities[i]);
 				
 				if (diss.isActive)
 				{ 
 					// The level lives on the shared material, so every entity using that material
 					// sees the same value.
-					Material material = manager.GetSharedComponentData<RenderMesh>(array[i]).material;
+					Material material = manager.GetSharedComponentData<RenderMesh>(entities[i]).material;
 
 					float level = material.GetFloat("_DissLevel");
 
@@ -42,7 +42,7 @@ namespace TwoWorldsProject
 					// of stepping past 0 or 1.
 					if ((diss.dissolveDirection && level > 0.99f) || (!diss.dissolveDirection && level < 0.01f))
 					{
-						ServerDataProcessor.ActionDissolveEffect(array[i], false, diss.dissolveDirection);
+						ServerDataProcessor.ActionDissolveEffect(entities[i], false, diss.dissolveDirection);
 					}
 					else
 					{
@@ -53,7 +53,7 @@ namespace TwoWorldsProject
 				}
 			}
 
-			array.Dispose();	
+			entities.Dispose();	
 		}
 	}
 }
