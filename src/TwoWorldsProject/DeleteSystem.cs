@@ -25,12 +25,12 @@ namespace TwoWorldsProject
 				time = UnityEngine.Time.time,
 				buffer = bufferSource.CreateCommandBuffer().AsParallelWriter()
 			};
-			JobHandle h = job.Schedule(this, inputDeps);
+			JobHandle jobHandle = job.Schedule(this, inputDeps);
 
 			// Tells the buffer system to wait for this job before playing its commands back.
-			bufferSource.AddJobHandleForProducer(h);
+			bufferSource.AddJobHandleForProducer(jobHandle);
 
-			return h;
+			return jobHandle;
 		}
 
 		private struct DeleteJob : IJobForEachWithEntity<DeleterComponent>
