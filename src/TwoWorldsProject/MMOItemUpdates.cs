@@ -31,16 +31,16 @@ namespace TwoWorldsProject
 			// Items are handled in list order; a null list throws.
 			for (int i = 0; i < items.Count; i++)
 			{
-				IMMOItem currrentItem = items[i];
-				int kind = ServerDataProcessor.GetKind(currrentItem);
+				IMMOItem currentItem = items[i];
+				int kind = ServerDataProcessor.GetKind(currentItem);
 				if (kind == 0)   //monster
-					ServerDataProcessor.AddMonster(currrentItem);
+					ServerDataProcessor.AddMonster(currentItem);
 				else if (kind == 1)   //projectile
-					ServerDataProcessor.AddBullet(currrentItem);
+					ServerDataProcessor.AddBullet(currentItem);
 				else if (kind == 2)   //tower
-					ServerDataProcessor.AddTower(currrentItem);
+					ServerDataProcessor.AddTower(currentItem);
 				else if (kind == 3)   //collectable
-					ServerDataProcessor.AddCollectable(currrentItem);
+					ServerDataProcessor.AddCollectable(currentItem);
 			}
 		}
 
@@ -50,16 +50,16 @@ namespace TwoWorldsProject
 			// Removal mirrors AddItems, with the same kind numbers.
 			for (int i = 0; i < items.Count; i++)
 			{
-				IMMOItem currrentItem = items[i];
-				int kind = ServerDataProcessor.GetKind(currrentItem);
+				IMMOItem currentItem = items[i];
+				int kind = ServerDataProcessor.GetKind(currentItem);
 				if (kind == 0)   //monster
-					ServerDataProcessor.RemoveMonster(currrentItem);
+					ServerDataProcessor.RemoveMonster(currentItem);
 				else if (kind == 1)   //projectile
-					ServerDataProcessor.RemoveBullet(currrentItem);
+					ServerDataProcessor.RemoveBullet(currentItem);
 				else if (kind == 2)   //tower
-					ServerDataProcessor.RemoveTower(currrentItem);
+					ServerDataProcessor.RemoveTower(currentItem);
 				else if (kind == 3)   //collectable
-					ServerDataProcessor.RemoveCollectable(currrentItem);
+					ServerDataProcessor.RemoveCollectable(currentItem);
 			}
 		}
 	}
