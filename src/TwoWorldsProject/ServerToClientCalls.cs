@@ -62,9 +62,9 @@ namespace TwoWorldsProject
 				ServerDataProcessor.UpdateMonsterMinimalData (id, life, maxLife, state, targetType, targetId, targetPosition, position, speed);
 			} else if (cmd == "RPCTowerResurect") {
 				// These values are read from the message but not passed on.
-				int tempId = parameters.GetInt ("id");
-				int tempLife = parameters.GetInt ("life");
-				int teampMaxLife = parameters.GetInt ("maxLife");
+				int id = parameters.GetInt ("id");
+				int life = parameters.GetInt ("life");
+				int maxLife = parameters.GetInt ("maxLife");
 			} else if (cmd == "RPCMonsterDead") {
 				GameData.MonsterDead (parameters.GetInt ("monsterId"));
 			} else if (cmd == "RPCMonsterStartAtack") {
