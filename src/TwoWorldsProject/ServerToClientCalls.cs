@@ -55,7 +55,7 @@ namespace TwoWorldsProject
 				float speed = parameters.GetFloat ("speed");
 				// The wire value is shifted down by one, so a sent 0 becomes -1 and 1 becomes 0
 				// before it reaches the processor.
-				int targetType = (int)parameters.GetByte ("targetType") - 1;
+				int targetType = parameters.GetByte ("targetType") - 1;
 				int targetId = parameters.GetInt ("targetId");
 				float3 targetPosition = new float3 ((float)parameters.GetDouble ("targetPositionX"), 0f, (float)parameters.GetDouble ("targetPositionY"));
 				float3 position = new float3 ((float)parameters.GetDouble ("positionX"), 0f, (float)parameters.GetDouble ("positionY"));
