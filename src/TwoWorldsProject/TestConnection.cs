@@ -81,11 +81,11 @@ namespace TwoWorldsProject
 			Debug.Log("Connect: " + success);
 			if (!success)
 				return;
-			ISFSObject paremeters = new SFSObject();
+			ISFSObject parameters = new SFSObject();
 			// Login parameters the server reads: a model index and whether map data is wanted.
-			paremeters.PutByte("modelIndex", 1);
-			paremeters.PutBool("needMap", false);
-			sfs.Send(new Sfs2X.Requests.LoginRequest("test user", "", zoneName, paremeters));
+			parameters.PutByte("modelIndex", 1);
+			parameters.PutBool("needMap", false);
+			sfs.Send(new Sfs2X.Requests.LoginRequest("test user", "", zoneName, parameters));
 		}
 
 		public void OnLogin(BaseEvent evt)
