@@ -163,10 +163,10 @@ namespace TwoWorldsProject
 		//extension responses arrive from server here
 		public void OnExtensionResponse(BaseEvent evt)
 		{
-			ISFSObject preParams = (ISFSObject)evt.Params["params"];
+			ISFSObject response = (ISFSObject)evt.Params["params"];
 			// The command name identifies which extension reply this is.
-			string packet = (string)evt.Params["cmd"];			
-			Debug.Log("Extension responce: " + packet);
+			string command = (string)evt.Params["cmd"];			
+			Debug.Log("Extension responce: " + command);
 		}
 	}
 }
