@@ -34,9 +34,9 @@ namespace TwoWorldsProject
         public float selectFadeSpeed;
         public float disappearCoefficient;
         List<Image> selectImages;
-        List<Color> selecImagesColors;
+        List<Color> selectImagesColors;
         List<Text> selectTexts;
-        List<Color> selecTextsColors;
+        List<Color> selectTextsColors;
         bool isSelectFading;
         bool selectFadeDirection;
 
@@ -59,8 +59,8 @@ namespace TwoWorldsProject
             Screen.SetResolution(standaloneWidth, standaloneHeigh, false);
             selectImages = new List<Image>();
             selectTexts = new List<Text>();
-            selecImagesColors = new List<Color>();
-            selecTextsColors = new List<Color>();
+            selectImagesColors = new List<Color>();
+            selectTextsColors = new List<Color>();
             buttonImages = new List<Image>();
             buttonTexts = new List<Text>();
             buttonImageColors = new List<Color>();
@@ -75,7 +75,7 @@ namespace TwoWorldsProject
                 if (text != null)
                 {
                     selectTexts.Add(text);
-                    selecTextsColors.Add(text.color);
+                    selectTextsColors.Add(text.color);
                 }
                 else
                 {
@@ -83,7 +83,7 @@ namespace TwoWorldsProject
                     if(image != null)
                     {
                         selectImages.Add(image);
-                        selecImagesColors.Add(image.color);
+                        selectImagesColors.Add(image.color);
                     }
                 }
             }
@@ -193,11 +193,11 @@ namespace TwoWorldsProject
         {
             for(int i = 0; i < selectImages.Count; i++)
             {
-                selectImages[i].color = new Color(selecImagesColors[i].r, selecImagesColors[i].g, selecImagesColors[i].b, a);
+                selectImages[i].color = new Color(selectImagesColors[i].r, selectImagesColors[i].g, selectImagesColors[i].b, a);
             }
             for(int i = 0; i < selectTexts.Count; i++)
             {
-                selectTexts[i].color = new Color(selecTextsColors[i].r, selecTextsColors[i].g, selecTextsColors[i].b, a);
+                selectTexts[i].color = new Color(selectTextsColors[i].r, selectTextsColors[i].g, selectTextsColors[i].b, a);
             }
         }
 
