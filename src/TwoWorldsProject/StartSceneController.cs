@@ -225,7 +225,7 @@ namespace TwoWorldsProject
                 SetButtonsAlpha(alpha);
                 // Stops once alpha passes below 0 or above 1, so the last value set may sit just
                 // outside that range.
-                if ((buttonsFadeDirection && alpha < 0d) || (!buttonsFadeDirection && alpha > 1f))
+                if ((buttonsFadeDirection && alpha < 0f) || (!buttonsFadeDirection && alpha > 1f))
                 {
                     isFinish = true;
                 }
@@ -249,7 +249,7 @@ namespace TwoWorldsProject
                 float alpha = GetSelectAlpha();
                 alpha += Time.deltaTime * selectFadeSpeed * (selectFadeDirection ? -1f : disappearCoefficient);
                 SetSelectionAlpha(alpha);
-                if ((selectFadeDirection && alpha < 0d) || (!selectFadeDirection && alpha > 1f))
+                if ((selectFadeDirection && alpha < 0f) || (!selectFadeDirection && alpha > 1f))
                 {
                     isFinish = true;
                 }
