@@ -521,7 +521,7 @@ namespace TwoWorldsProject
 		}
 
 		//COLLECTABLES
-		public static void AppearDisapperCollectable(int id, int type, double x, double y, float radius, bool emit)
+		public static void AppearDisappearCollectable(int id, int type, double x, double y, float radius, bool emit)
 		{
 			if (emit)
 			{

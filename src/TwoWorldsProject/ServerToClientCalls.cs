@@ -91,7 +91,7 @@ namespace TwoWorldsProject
 				double y = parameters.GetDouble ("y");
 				float radius = parameters.GetFloat ("radius");
 				bool emit = parameters.GetBool ("emit");
-				GameData.AppearDisapperCollectable (id, type, x, y, radius, emit);
+				GameData.AppearDisappearCollectable (id, type, x, y, radius, emit);
 			}
 		}
 	}
