@@ -540,8 +540,8 @@ namespace TwoWorldsProject
         private IEnumerator GetIP()
         {
             // ignoreFindServerIp skips the lookup and connects to the configured Host.
-            bool getIp = ignoreFindServerIp;
-            if (!getIp)
+            bool hasIp = ignoreFindServerIp;
+            if (!hasIp)
             {
                 using (UnityWebRequest request = UnityWebRequest.Get(getTPCommand))
                 {
@@ -554,7 +554,7 @@ namespace TwoWorldsProject
                         // no connection is tried, and the wait timeout reports the failure.
                         if (Calculator.IsIP(result))
                         {
-                            getIp = true;
+                            hasIp = true;
                             GameData.serverIP = result;
                             if (gameScene != null)
                             {
@@ -576,7 +576,7 @@ namespace TwoWorldsProject
                     }
                 }
             }
-            if (getIp)
+            if (hasIp)
             {
                 ConnectSFS();
             }
