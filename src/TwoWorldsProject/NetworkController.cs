@@ -363,9 +363,7 @@ namespace TwoWorldsProject
             {
                 // The server gives the round-trip time, so half of it is kept as the one-way lag;
                 // for example a lagValue of 120 gives 60.
-                float lagValue = (int)evt.Params["lagValue"] / 2;
-
-                clientServerLag = (int)lagValue;
+                clientServerLag = (int)evt.Params["lagValue"] / 2;
             }
         }
 
