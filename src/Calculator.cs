@@ -189,7 +189,7 @@ public static class Calculator
     }
 
 
-	public static float DiectionIndexToAngle(int dirIndex)
+	public static float DirectionIndexToAngle(int dirIndex)
 	{
 		// Index 0 maps to pi/2, each step adds pi/4; index 6 gives 2pi and stays 2pi, index 7
 		// wraps to pi/4.
@@ -210,7 +210,7 @@ public static class Calculator
 	}
 
 
-	public static float SampleBeziePoint(float p0, float p1, float p2, float p3, float t)
+	public static float SampleBezierPoint(float p0, float p1, float p2, float p3, float t)
     {
 		// Cubic Bezier in one dimension; t is 0 at p0 and 1 at p3.
 		return (1 - t) * (1 - t) * (1 - t) * p0 + 3 * t * (1 - t) * (1 - t) * p1 + 3 * t * t * (1 - t) * p2 + t * t * t * p3;
@@ -308,7 +308,7 @@ public static class Calculator
 	}
 
 
-	public static Mesh CreatPathMesh(float width, float length, int segments)
+	public static Mesh CreatePathMesh(float width, float length, int segments)
     {
 		// Values below 2 become 1; zero or negatives would otherwise divide by zero.
 		if(segments < 2)

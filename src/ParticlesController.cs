@@ -91,7 +91,7 @@ public class ParticlesController : MonoBehaviour
 		// Without a pool, finishing does nothing.
 		if(parentPool != null)
         {
-			parentPool.FinishEfect(myId);
+			parentPool.FinishEffect(myId);
         }
     }
 }

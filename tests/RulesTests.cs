@@ -58,8 +58,8 @@ public class RulesTests
 
 		foreach (float angle in new[] { 0.5f, 2f, 3.5f, 5.5f })
 			Near(angle, Calculator.DirectionToAngle(Calculator.AngleToVector(angle)));
-		Near(math.PI / 2, Calculator.DiectionIndexToAngle(0));
-		Near(math.PI / 4, Calculator.DiectionIndexToAngle(7));
+		Near(math.PI / 2, Calculator.DirectionIndexToAngle(0));
+		Near(math.PI / 4, Calculator.DirectionIndexToAngle(7));
 		// Turning goes the shorter way, through 0, and snaps within one step.
 		Near(0.1f, Calculator.GetNextAngle(0.1f, 0.2f, 6f, 1f));
 		Near(2 * 3.1415926f - 0.05f, Calculator.GetNextAngle(0.1f, 0.05f, 6f, 1f));
@@ -75,7 +75,7 @@ public class RulesTests
 		float apex = speed / 9.81f;
 		Near(Calculator.GetBallisticPosition(apex - 0.3f, speed, 9.81f), Calculator.GetBallisticPosition(apex + 0.3f, speed, 9.81f));
 		Assert.True(Calculator.GetBallisticPosition(apex, speed, 9.81f) > Calculator.GetBallisticPosition(apex + 0.3f, speed, 9.81f));
-		Mesh path = Calculator.CreatPathMesh(0.4f, 1f, 8);
+		Mesh path = Calculator.CreatePathMesh(0.4f, 1f, 8);
 		Calculator.SetPathMeshPositions(path, new float3(0, 0, 10), 1.5f, 5f, 9.81f);
 		Vector3[] rows = path.vertices;
 		Assert.Equal(18, rows.Length);

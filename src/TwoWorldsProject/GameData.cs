@@ -23,8 +23,8 @@ namespace TwoWorldsProject
 		public static float acceleration = 10f;
 		public static float interpolationSpeed = 0.5f;
 		public static float interpolationLimit = 0.1f;
-		public static float rotatonSpeed = 6.28f;
-		public static float myRotatonSpeed = 12.56f;
+		public static float rotationSpeed = 6.28f;
+		public static float myRotationSpeed = 12.56f;
 		public static float localServerDistanceControl = 4f;
 
 		//Parameters set by the game scene (defaults are used when remote start is off)
@@ -36,7 +36,7 @@ namespace TwoWorldsProject
 		public static float rocketBulletSpeed;
 		public static float groundForce = 9.81f;
 		public static float rocketBulletStartHeight;
-		public static float rockeBulletPathWidth;
+		public static float rocketBulletPathWidth;
 		public static float groundDeltaShift = 0.01f;
 		public static float explosionHeightShift;
 		public static float3 flash0ParentShift;
@@ -63,7 +63,7 @@ namespace TwoWorldsProject
 		public static bool isChatActive;
 		public static int myId = -1;
 		public static float3 myPosition;
-		public static float myFireCoolDawn;
+		public static float myFireCoolDown;
 		public static float myLastFireTime;
 		public static float currentInputAngle;
 		static int myDirection = -1;
@@ -137,7 +137,7 @@ namespace TwoWorldsProject
 			}
 		}
 
-		public static void DectivateChat()
+		public static void DeactivateChat()
 		{
 			if (chat != null)
 			{
@@ -516,7 +516,7 @@ namespace TwoWorldsProject
 		{
 			if (game != null && game.killsShowController != null)
 			{
-				game.killsShowController.UpdatesKillItemsData(killsArray);
+				game.killsShowController.UpdateKillItemsData(killsArray);
 			}
 		}
 

@@ -192,7 +192,7 @@ public class GameSceneController : MonoBehaviour
 			GameData.rocketBulletSpeed = RemoteParameters.parameters.ContainsKey(RemoteParameters.NameRocketBulletSpeed)? RemoteParameters.parameters[RemoteParameters.NameRocketBulletSpeed].GetFloat() : rocketBulletSpeed;
 			GameData.groundForce = RemoteParameters.parameters.ContainsKey(RemoteParameters.NameGroundForce)? RemoteParameters.parameters[RemoteParameters.NameGroundForce].GetFloat() : groundForce;
 			GameData.rocketBulletStartHeight = RemoteParameters.parameters.ContainsKey(RemoteParameters.NameRocketBulletStartHeight)? RemoteParameters.parameters[RemoteParameters.NameRocketBulletStartHeight].GetFloat() : rocketBulletStartHeight;
-			GameData.rockeBulletPathWidth = RemoteParameters.parameters.ContainsKey(RemoteParameters.NameRocketPathWidth)? RemoteParameters.parameters[RemoteParameters.NameRocketPathWidth].GetFloat() : rocketPathWidth;
+			GameData.rocketBulletPathWidth = RemoteParameters.parameters.ContainsKey(RemoteParameters.NameRocketPathWidth)? RemoteParameters.parameters[RemoteParameters.NameRocketPathWidth].GetFloat() : rocketPathWidth;
 			GameData.groundDeltaShift = 0.01f;
 			GameData.explosionHeightShift = RemoteParameters.parameters.ContainsKey(RemoteParameters.NameExplosionHeightShift)? RemoteParameters.parameters[RemoteParameters.NameExplosionHeightShift].GetFloat() : explosionHeightShift;
 			GameData.flash0ParentShift = Calculator.Vector3ToFloat3(RemoteParameters.parameters.ContainsKey(RemoteParameters.NameFlash0Parent)? RemoteParameters.parameters[RemoteParameters.NameFlash0Parent].GetVector3() : flash0ParentShift);
@@ -363,7 +363,7 @@ public class GameSceneController : MonoBehaviour
 
     }
 
-	public void StartProccesCommand()
+	public void StartProcessCommand()
 	{
 		NetworkController.network.SetLoadState (7, true);
 
@@ -376,7 +376,7 @@ public class GameSceneController : MonoBehaviour
 		GameData.myPosition = position;
 		GameData.myId = id;
 		// Fire cooldown is padded by 10%, e.g. 0.5 becomes 0.55.
-		GameData.myFireCoolDawn = coolDown * 1.1f;
+		GameData.myFireCoolDown = coolDown * 1.1f;
 		TryToStartGame ();
 	}
 	public void SayFinishInitLocations()

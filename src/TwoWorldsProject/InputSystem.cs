@@ -95,7 +95,7 @@ namespace TwoWorldsProject
 				// Clicks over UI elements are ignored so pressing buttons doesn't fire.
 				if (Input.GetMouseButton(0) && !EventSystem.current.IsPointerOverGameObject())
 				{
-					if (UnityEngine.Time.time - GameData.myLastFireTime > GameData.myFireCoolDawn)
+					if (UnityEngine.Time.time - GameData.myLastFireTime > GameData.myFireCoolDown)
 					{
 						if(NetworkController.network != null)
 						{
@@ -114,7 +114,7 @@ namespace TwoWorldsProject
 				else
 				if (Input.GetKeyDown(KeyCode.Escape))
 				{
-					GameData.DectivateChat();
+					GameData.DeactivateChat();
 				}
 			}
 		}

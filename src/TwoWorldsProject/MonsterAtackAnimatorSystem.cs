@@ -25,17 +25,17 @@ namespace TwoWorldsProject
                     float current = (time - animator.startTime) * animator.speed;
                     if (current < animator.segment0Time)
                     {
-                        rotation.Value = quaternion.Euler(0, Calculator.SampleBeziePoint(animator.point0, animator.qoint0, animator.roint0, animator.point1, current / animator.segment0Time), 0);
+                        rotation.Value = quaternion.Euler(0, Calculator.SampleBezierPoint(animator.point0, animator.qoint0, animator.roint0, animator.point1, current / animator.segment0Time), 0);
                     }
                     else if (current < animator.segment0Time + animator.segment1Time)
                     {
                         current -= animator.segment0Time;
-                        rotation.Value = quaternion.Euler(0, Calculator.SampleBeziePoint(animator.point1, animator.qoint1, animator.roint1, animator.point2, current / animator.segment1Time), 0);
+                        rotation.Value = quaternion.Euler(0, Calculator.SampleBezierPoint(animator.point1, animator.qoint1, animator.roint1, animator.point2, current / animator.segment1Time), 0);
                     }
                     else if (current < animator.segment0Time + animator.segment1Time + animator.segment2Time)
                     {
                         current = current - animator.segment0Time - animator.segment1Time;
-                        rotation.Value = quaternion.Euler(0, Calculator.SampleBeziePoint(animator.point2, animator.qoint2, animator.roint2, animator.point0, current / animator.segment2Time), 0);
+                        rotation.Value = quaternion.Euler(0, Calculator.SampleBezierPoint(animator.point2, animator.qoint2, animator.roint2, animator.point0, current / animator.segment2Time), 0);
                     }
                     else
                     {

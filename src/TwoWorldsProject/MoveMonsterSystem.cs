@@ -88,7 +88,7 @@ namespace TwoWorldsProject
                             float angle = Calculator.DirectionToAngle(localDirectionCorrection);
                             // The monster turns toward the corrected direction at the shared
                             // rotation speed rather than snapping to it.
-                            look.angle = Calculator.GetNextAngle(deltaTime, look.angle, angle, GameData.rotatonSpeed);
+                            look.angle = Calculator.GetNextAngle(deltaTime, look.angle, angle, GameData.rotationSpeed);
                         }
                     }
                 }

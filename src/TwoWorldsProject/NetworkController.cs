@@ -730,7 +730,7 @@ namespace TwoWorldsProject
             {
                 if (SceneManager.GetActiveScene().buildIndex == 1 && gameScene != null)
                 {
-                    gameScene.StartProccesCommand();
+                    gameScene.StartProcessCommand();
                 }
                     
             }

@@ -60,7 +60,7 @@ namespace TwoWorldsProject
             tfm.Add(go.transform);
             ParticlesController pc = go.GetComponent<ParticlesController>();
             // The controller receives the pool and its index so it can report back through
-            // FinishEfect when it stops.
+            // FinishEffect when it stops.
             pc.Init(this, index);
             particle.Add(pc);
         }
@@ -126,7 +126,7 @@ namespace TwoWorldsProject
         //Deactivate effect that activated with activateControlled
         public void DeactivateControlled(int index)
         {
-            // Out of range indexes are ignored; Stop is expected to lead to FinishEfect.
+            // Out of range indexes are ignored; Stop is expected to lead to FinishEffect.
             if (index >= 0 && index < particle.Count)
             {
                 particle[index].Stop();
@@ -143,7 +143,7 @@ namespace TwoWorldsProject
         }
 
         //Called when effect stopped
-        public void FinishEfect(int index)
+        public void FinishEffect(int index)
         {
             //Pool effect can be destroyed due to map Change
             if (index < tfm.Count)

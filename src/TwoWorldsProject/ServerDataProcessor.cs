@@ -969,7 +969,7 @@ namespace TwoWorldsProject
 
                 // The own player and other players use different rotation speeds. This is picked
                 // again on every update.
-                float rotSpeed = playerId == GameData.myId ? GameData.myRotatonSpeed : GameData.rotatonSpeed;
+                float rotSpeed = playerId == GameData.myId ? GameData.myRotationSpeed : GameData.rotationSpeed;
                 RotateSpeedComponent rotateSpeedComponent = new RotateSpeedComponent
                 {
                     rotationSpeed = rotSpeed
@@ -1051,14 +1051,14 @@ namespace TwoWorldsProject
                         if (manager.HasComponent<NonUniformScale>(targetEntity))
                             manager.SetComponentData(targetEntity, new NonUniformScale
                             {
-                                Value = new float3(GameData.rockeBulletPathWidth,
+                                Value = new float3(GameData.rocketBulletPathWidth,
                                 1f,
                                 GameData.lineBulletDistance)
                             });
                         else
                             manager.AddComponentData(targetEntity, new NonUniformScale
                             {
-                                Value = new float3(GameData.rockeBulletPathWidth,
+                                Value = new float3(GameData.rocketBulletPathWidth,
                                 1f,
                                 GameData.lineBulletDistance)
                             });
@@ -1128,7 +1128,7 @@ namespace TwoWorldsProject
                     zDirection = oldSpeed.zDirection
                 };
 
-                float rotSpeed = playerId == GameData.myId ? GameData.myRotatonSpeed : GameData.rotatonSpeed;
+                float rotSpeed = playerId == GameData.myId ? GameData.myRotationSpeed : GameData.rotationSpeed;
                 RotateSpeedComponent rotateSpeedComponent = new RotateSpeedComponent
                 {
                     rotationSpeed = rotSpeed
@@ -1241,7 +1241,7 @@ namespace TwoWorldsProject
 
                 manager.SetComponentData(myPlayerEntity, new PlayerMoveComponent
                 {
-                    moveAngle = dirIndex == -1 ? 0 : Calculator.DiectionIndexToAngle(dirIndex)
+                    moveAngle = dirIndex == -1 ? 0 : Calculator.DirectionIndexToAngle(dirIndex)
                 });
             }
         }

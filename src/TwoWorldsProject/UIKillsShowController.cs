@@ -47,7 +47,7 @@ namespace TwoWorldsProject
 		}
 
 		//--------------------------------------------------------------------------------------------------------------
-		public void UpdatesKillItemsData (Sfs2X.Entities.Data.ISFSArray dataArray)
+		public void UpdateKillItemsData (Sfs2X.Entities.Data.ISFSArray dataArray)
 		{
 			ClearShowItems ();
 
